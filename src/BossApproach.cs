@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class BossApproach : MoveBehaviour {
+    public override void Move()
+    {
+        Debug.LogError("Not Implemented!");
+    }
+}

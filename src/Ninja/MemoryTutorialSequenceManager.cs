@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Ninja{
+    public class MemoryTutorialSequenceManager : TutorialSequenceManager {
+        public MemoryTutorialEnemy memoryEnemy;
+    }
+}
