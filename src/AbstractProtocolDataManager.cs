@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using MiniJSON;
 
 public abstract class AbstractProtocolDataManager {
-	public enum TaskPurpose { Assessment, Remediation }
+	public enum TaskPurpose { Assessment, Remediation, Freeform, NIH }
 
 
 	/// <summary>

@@ -221,7 +221,7 @@ public abstract class Enemy : Actor
 		}
 		dir = new Vector3( x, dir.y, z);
 		
-		transform.Translate( dir);
+		transform.Translate( dir, Space.World);
 
 		// Depth is held within ±0.5 so enemies stay on the lane.
 		float maxZ = 0.5f;
@@ -260,7 +260,7 @@ public abstract class Enemy : Actor
 		}
 		dir = new Vector3( x, dir.y, z);
 		
-		transform.Translate( dir);
+		transform.Translate( dir, Space.World);
 		
 		float maxZ = 0.5f;
 		Vector3 pos = transform.position;

@@ -54,7 +54,7 @@ public class MemoryEnemy : Enemy
 	public AttackResult ReportAttack( AttackType attackType)
 	{
 		// Low means "target" and High means "lure".
-		userResponse = attackType == Actor.AttackType.Low ? NBackProtocol.UserResponse.Target : NBackProtocol.UserResponse.Lure;
+		userResponse = attackType == Actor.AttackType.Low ? NBackProtocol.UserResponse.Target : NBackProtocol.UserResponse.NotTarget;
 		// The result is read right after this call, so it relies on the callback having set
 		// outcomePacket before the call returns.
 		Game.Instance.NBack.UserRespondedFreeform( userResponse, (attackBehaviour as MemoryAttack).stimulusEvent, OnFreeformResponseResult);
@@ -81,7 +81,7 @@ public class MemoryEnemy : Enemy
 					ui.FlashHint( ui.attackBothSameDifferent);
 				}
 			}
-			else if (userResponse == NBackProtocol.UserResponse.Lure)
+			else if (userResponse == NBackProtocol.UserResponse.NotTarget)
 			{
 				ui.downMisses++;
 				if (ui.downMisses > 1)
@@ -95,7 +95,7 @@ public class MemoryEnemy : Enemy
 			ui.HideHint();
 			if (userResponse == NBackProtocol.UserResponse.Target)
 				ui.downMisses = 0;
-			else if (userResponse == NBackProtocol.UserResponse.Lure)
+			else if (userResponse == NBackProtocol.UserResponse.NotTarget)
 				ui.upMisses = 0;
 		}
 	}

@@ -74,7 +74,7 @@ public class MultiAttackEnemy : Enemy {
     }
 
     public void ReflectAttack(Actor actor) {
-        actor.ReceiveHit(1, reflected: true);
+        actor.ReceiveHit(1, restoreColour: true);
         RPGCharacterAdapter adapter = actor.animationAdapter as RPGCharacterAdapter;
         if (adapter != null)
             adapter.Electrocute();
@@ -143,7 +143,7 @@ public class MultiAttackEnemy : Enemy {
         // still closes as stopped.
         if (!reportedStopEvent) {
             StopTaskProtocol.StopTaskDataEventPair eventPair = (attackBehaviour as TwitchAttack).eventPair;
-            Game.Instance.StopTask.UserRespondedFreeform(-1, eventPair, stopAttempted: true);
+            Game.Instance.StopTask.UserRespondedFreeform(-1, eventPair, noResponse: true);
         }
 
         base.DestroySelf();

@@ -65,7 +65,7 @@ public class NBackAssessmentEnemy : Enemy {
         state = States.Attacking;
         attackState = AttackStates.Pre;
 
-        animationAdapter.Attack(stimulusDuration: nBack.config.stimulusDuration);
+        animationAdapter.Attack(0, nBack.config.stimulusDuration);
 
         // Memory duel cues
         int cuesTotal = 5;
@@ -122,7 +122,7 @@ public class NBackAssessmentEnemy : Enemy {
         attackState = AttackStates.Post;
         Player player = target.GetComponent<Player>();
         if (player != null) {
-            player.ReceiveHit(0, reflected: true);
+            player.ReceiveHit(0, restoreColour: true);
             player.FallDown();
 
             animationAdapter.LandAttack();

@@ -67,7 +67,7 @@ public class QueuedApproach : MoveBehaviour
 		self.RotateTowards( toTarget);
 		
 		// move towards target
-		self.transform.Translate( toTarget * self.movementSpeed * Time.deltaTime);
+		self.transform.Translate( toTarget * self.movementSpeed * Time.deltaTime, Space.World);
 		
 		if (self.animationAdapter != null)
 			self.animationAdapter.isMoving = true;

@@ -240,9 +240,11 @@ public class Save
 		{
 			// Keys are matched by enum name, so renaming a ConfigKey member makes older config
 			// files report it as unknown.
-			if( System.Enum.IsDefined( typeof(ConfigKey), eachPair.Key ) )
+			// ConfigFile keeps its keys in lower case, so the enum name is matched ignoring case.
+			string keyName = System.Array.Find( System.Enum.GetNames( typeof(ConfigKey) ), name => name.ToLowerInvariant() == eachPair.Key );
+			if( keyName != null )
 			{
-				var key = (ConfigKey) System.Enum.Parse( typeof(ConfigKey), eachPair.Key );
+				var key = (ConfigKey) System.Enum.Parse( typeof(ConfigKey), keyName );
 
 				switch( key )
 				{

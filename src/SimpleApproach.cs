@@ -24,7 +24,7 @@ public class SimpleApproach : MoveBehaviour
 		self.RotateTowards( toTarget);
 		
 		// move towards target
-		self.transform.Translate( toTarget * self.movementSpeed * Time.deltaTime);
+		self.transform.Translate( toTarget * self.movementSpeed * Time.deltaTime, Space.World);
 		
 		if (self.animationAdapter != null)
 			self.animationAdapter.isMoving = true;

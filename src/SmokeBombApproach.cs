@@ -38,7 +38,7 @@ public class SmokeBombApproach : MoveBehaviour
 		self.animationAdapter.isMoving = true;
 		
 		// move towards target
-		self.transform.Translate( toTarget * speed * Time.deltaTime);
+		self.transform.Translate( toTarget * speed * Time.deltaTime, Space.World);
 	}
 
 	private void SetSpeed()

@@ -81,7 +81,7 @@ public class StopTaskAssessmentEnemy : Enemy {
         // The enemy blocked and the player held back, so the enemy is knocked down and the player
         // scores for stopping.
         if (attackType == Actor.AttackType.Blocking) {
-            ReceiveHit(0, reflected: true);
+            ReceiveHit(0, restoreColour: true);
             animationAdapter.BreakBlock();
             animationAdapter.FallDown();
             UpdateHealthBar();
@@ -93,7 +93,7 @@ public class StopTaskAssessmentEnemy : Enemy {
         attackState = AttackStates.Post;
         Player player = target.GetComponent<Player>();
         if (player != null) {
-            player.ReceiveHit(0, reflected: true);
+            player.ReceiveHit(0, restoreColour: true);
             player.FallDown();
 
             animationAdapter.LandAttack();

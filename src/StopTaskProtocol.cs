@@ -13,6 +13,9 @@ public class StopTaskProtocol : AbstractProtocol
 {
     public delegate AbstractProtocol.GameSummaryData GameSummaryEvent();
 
+    public const int RESPONSE_BUTTON_LEFT = 0;
+    public const int RESPONSE_BUTTON_RIGHT = 1;
+
     public enum ResponseAccuracy {
         Null,
         Correct,

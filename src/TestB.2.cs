@@ -4,6 +4,7 @@ using UnityEngine;
 public class TestB : ITestC 
 {
 	public float f = 3.14f;
+	public float subProp { get; set; }
 
 	public TestB(float p)
 	{

@@ -42,7 +42,7 @@ namespace Ninja
                 sequenceManager.currentEnemy = enemyObj.GetComponent<TutorialEnemy>();
             }
             //set queued attack (if memory tutorial?)
-            if (memoryAttack != NBackProtocol.StimulusIntent.None)
+            if (memoryAttack != NBackProtocol.StimulusIntent.Null)
             {
                 MemoryTutorialEnemy memEnemy = sequenceManager.currentEnemy as MemoryTutorialEnemy;
                 memEnemy.queuedAttack = memoryAttack;

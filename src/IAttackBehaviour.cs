@@ -1,0 +1,5 @@
+public interface IAttackBehaviour
+{
+	void Attack();
+	void Exit();
+}

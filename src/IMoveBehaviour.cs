@@ -1,0 +1,4 @@
+public interface IMoveBehaviour
+{
+	void Move();
+}

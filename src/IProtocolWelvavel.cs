@@ -1,0 +1,6 @@
+public delegate void GameCompleteDelegate();
+
+public interface IProtocolWelvavel
+{
+	void init(ProtocolConfigWelvavel config);
+}

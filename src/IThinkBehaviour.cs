@@ -1,0 +1,4 @@
+public interface IThinkBehaviour
+{
+	void Think();
+}

@@ -1,0 +1,184 @@
+// Part of the stand-in for the Unity player: the typed commands, doing what the player's devices,
+// the UI's buttons and fields, or the editor's inspector would.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+
+namespace Host
+{
+	public static class Commands
+	{
+		/// <summary>
+		/// Runs one command; returns the seconds to let the frames run before the next one.
+		/// </summary>
+		public static float Execute(string line, TextWriter output)
+		{
+			// Words are split at spaces; a name with spaces in it is written in double quotes.
+			string[] words = System.Text.RegularExpressions.Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Value).ToArray();
+			if (words.Length == 0 || words[0].StartsWith("#")) return 0;
+			try
+			{
+				switch (words[0])
+				{
+					case "press":
+						KeyCode key;
+						if (Enum.TryParse(words[1], out key)) Input.SimulateKeyDown(key);
+						else Input.SimulateButtonDown(words[1]);
+						break;
+					case "touch":
+						Input.SimulateTouch(new Vector2(Number(words[1]), Number(words[2])));
+						break;
+					case "call":
+						GameObject target = Find(words[1]);
+						if (words.Length > 3) target.SendMessage(words[2], Argument(Rest(words, 3)));
+						else target.SendMessage(words[2]);
+						break;
+					case "type":
+						var field = Find(words[1]).GetComponent<TMP_InputField>();
+						string text = Rest(words, 2);
+						field.text = text;
+						field.onEndEdit.Invoke(text);
+						break;
+					case "set":
+						Set(Find(words[1]), words[2], Rest(words, 3));
+						break;
+					case "add":
+						Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(words[2]) ?? a.GetTypes().FirstOrDefault(t => t.Name == words[2])).First(t => t != null);
+						Find(words[1]).AddComponent(type);
+						break;
+					case "wait":
+						return Number(words[1]);
+					case "show":
+						output.Write(words.Length > 1 ? Describe(Find(words[1])) : Screen());
+						break;
+					default:
+						output.WriteLine("Unknown command: " + words[0]);
+						break;
+				}
+			}
+			catch (Exception e)
+			{
+				output.WriteLine("Cannot do \"" + line.Trim() + "\": " + (e.InnerException ?? e).Message);
+			}
+			return 0;
+		}
+
+		static string Rest(string[] words, int from)
+		{
+			return string.Join(" ", words.Skip(from));
+		}
+
+		static float Number(string text)
+		{
+			return float.Parse(text, CultureInfo.InvariantCulture);
+		}
+
+		static object Argument(string text)
+		{
+			int i;
+			float f;
+			bool b;
+			if (int.TryParse(text, out i)) return i;
+			if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) return f;
+			if (bool.TryParse(text, out b)) return b;
+			return text;
+		}
+
+		/// <summary>
+		/// The named object, active ones first.
+		/// </summary>
+		public static GameObject Find(string name)
+		{
+			var found = Engine.Objects.Where(o => o != null && o.name == name).OrderBy(o => o.activeInHierarchy ? 0 : 1).FirstOrDefault();
+			if (found == null) throw new ArgumentException("no object named " + name);
+			return found;
+		}
+
+		static void Set(GameObject gameObject, string name, string value)
+		{
+			foreach (Component component in gameObject.GetComponents<Component>())
+			{
+				Type type = component.GetType();
+				FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
+				PropertyInfo property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+				if (field != null) field.SetValue(component, Convert(value, field.FieldType));
+				else if (property != null && property.CanWrite) property.SetValue(component, Convert(value, property.PropertyType));
+				else continue;
+				return;
+			}
+			throw new ArgumentException(gameObject.name + " has no public " + name);
+		}
+
+		static object Convert(string value, Type type)
+		{
+			if (type.IsEnum) return Enum.Parse(type, value, true);
+			return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+		}
+
+		static string Screen()
+		{
+			var text = new StringWriter();
+			foreach (GameObject o in Engine.Objects.Where(o => o != null && o.activeInHierarchy))
+			{
+				Vector3 p = o.transform.position;
+				text.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0.00}, {2:0.00}, {3:0.00}){4}", Path(o.transform), p.x, p.y, p.z, Label(o)));
+			}
+			return text.ToString();
+		}
+
+		static string Path(Transform t)
+		{
+			return t.parent == null ? t.gameObject.name : Path(t.parent) + "/" + t.gameObject.name;
+		}
+
+		/// <summary>
+		/// What a player sees of an object: its text, its image, its slider, toggle or colour.
+		/// </summary>
+		static string Label(GameObject o)
+		{
+			var t = o.GetComponent<TextMeshProUGUI>();
+			var image = o.GetComponent<UnityEngine.UI.Image>();
+			var slider = o.GetComponent<UnityEngine.UI.Slider>();
+			var toggle = o.GetComponent<UnityEngine.UI.Toggle>();
+			var renderer = o.GetComponent<Renderer>();
+			if (t != null) return " \"" + t.text + "\"";
+			if (image != null && image.sprite != null) return " [" + image.sprite.name + "]";
+			if (slider != null) return " slider " + slider.value.ToString("0.00", CultureInfo.InvariantCulture);
+			if (toggle != null) return toggle.isOn ? " [x]" : " [ ]";
+			if (renderer != null && renderer.material != null) return " colour " + renderer.material.color;
+			return string.Empty;
+		}
+
+		static string Describe(GameObject gameObject)
+		{
+			var text = new StringWriter();
+			text.WriteLine(gameObject.name + (gameObject.activeSelf ? string.Empty : " (inactive)"));
+			foreach (Component component in gameObject.GetComponents<Component>())
+			{
+				text.WriteLine("  " + component.GetType().Name);
+				foreach (FieldInfo f in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+					text.WriteLine("    " + f.Name + " = " + Show(f.GetValue(component)));
+				foreach (PropertyInfo p in component.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.DeclaringType.Assembly == component.GetType().Assembly && p.GetIndexParameters().Length == 0))
+				{
+					object value;
+					try { value = p.GetValue(component); } catch { continue; }
+					text.WriteLine("    " + p.Name + " = " + Show(value));
+				}
+			}
+			return text.ToString();
+		}
+
+		static string Show(object value)
+		{
+			if (value == null) return "null";
+			var o = value as UnityEngine.Object;
+			if (o != null) return o ? o.name : "null";
+			if (value is System.Collections.ICollection) return value.GetType().Name + " of " + ((System.Collections.ICollection)value).Count;
+			return System.Convert.ToString(value, CultureInfo.InvariantCulture);
+		}
+	}
+}

@@ -1,0 +1,79 @@
+// Stand-in for the Unity engine: Transform, the hierarchy and placement of a GameObject. World
+// position and rotation are composed from the local values up the parent chain.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Transform : Component, IEnumerable
+	{
+		internal Transform parentTransform;
+		internal readonly List<Transform> children = new List<Transform>();
+
+		public Vector3 localPosition { get; set; }
+		public Quaternion localRotation { get; set; } = Quaternion.identity;
+		public Vector3 localScale { get; set; } = Vector3.one;
+
+		public Transform parent { get => parentTransform; set => SetParent(value, true); }
+		public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
+
+		Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
+
+		public Vector3 position
+		{
+			get => parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition);
+			set => localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
+		}
+
+		public Quaternion rotation
+		{
+			get => parentTransform == null ? localRotation : parentTransform.rotation * localRotation;
+			set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
+		}
+
+		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+
+		internal Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
+
+		internal Vector3 InverseTransformPoint(Vector3 p)
+		{
+			Vector3 local = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
+			return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
+		}
+
+		/// <summary>Moves along the object's own axes, as the engine does by default.</summary>
+		public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : rotation * translation;
+
+		public void LookAt(Transform target) { if (target != null) LookAt(target.position); }
+		public void LookAt(Vector3 worldPosition)
+		{
+			Vector3 dir = worldPosition - position;
+			if (dir.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(dir, Vector3.up);
+		}
+
+		public void SetParent(Transform newParent) => SetParent(newParent, true);
+		public void SetParent(Transform newParent, bool worldPositionStays)
+		{
+			for (var t = newParent; t != null; t = t.parentTransform)
+				if (t == this) { Debug.LogError("Cannot make " + name + " a child of itself"); return; }
+			Vector3 p = position; Quaternion r = rotation; Vector3 s = lossyScale;
+			Engine.Reparent(this, newParent, () =>
+			{
+				parentTransform?.children.Remove(this);
+				parentTransform = newParent;
+				newParent?.children.Add(this);
+				if (!worldPositionStays) return;
+				position = p;
+				rotation = r;
+				Vector3 ps = newParent == null ? Vector3.one : newParent.lossyScale;
+				localScale = new Vector3(ps.x == 0 ? s.x : s.x / ps.x, ps.y == 0 ? s.y : s.y / ps.y, ps.z == 0 ? s.z : s.z / ps.z);
+			});
+		}
+
+		public int childCount => children.Count;
+		public Transform GetChild(int index) => children[index];
+		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+	}
+
+	public enum Space { World, Self }
+}
