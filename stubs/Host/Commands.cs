@@ -53,7 +53,7 @@ namespace Host
 					case "wait":
 						return Number(words[1]);
 					case "show":
-						output.Write(words.Length > 1 ? Describe(Find(words[1])) : Screen());
+						output.Write(words.Length > 1 ? Describe(Find(words[1])) + Screen(Find(words[1]).transform) : Screen(null));
 						break;
 					default:
 						output.WriteLine("Unknown command: " + words[0]);
@@ -116,18 +116,29 @@ namespace Host
 		static object Convert(string value, Type type)
 		{
 			if (type.IsEnum) return Enum.Parse(type, value, true);
+			// A reference is dragged in by the name of its object, as in the inspector.
+			if (type == typeof(GameObject)) return Find(value);
+			if (typeof(Component).IsAssignableFrom(type)) return Find(value).GetComponents<Component>().First(type.IsInstanceOfType);
 			return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 		}
 
-		static string Screen()
+		/// <summary>
+		/// The active objects, or those under one object, with what a player sees of them.
+		/// </summary>
+		static string Screen(Transform under)
 		{
 			var text = new StringWriter();
-			foreach (GameObject o in Engine.Objects.Where(o => o != null && o.activeInHierarchy))
+			foreach (GameObject o in Engine.Objects.Where(o => o != null && o.activeInHierarchy && (under == null || Below(o.transform, under))))
 			{
 				Vector3 p = o.transform.position;
 				text.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1:0.00}, {2:0.00}, {3:0.00}){4}", Path(o.transform), p.x, p.y, p.z, Label(o)));
 			}
 			return text.ToString();
+		}
+
+		static bool Below(Transform t, Transform under)
+		{
+			return t != null && (t == under || Below(t.parent, under));
 		}
 
 		static string Path(Transform t)
@@ -157,7 +168,7 @@ namespace Host
 		{
 			var text = new StringWriter();
 			text.WriteLine(gameObject.name + (gameObject.activeSelf ? string.Empty : " (inactive)"));
-			foreach (Component component in gameObject.GetComponents<Component>())
+			foreach (Component component in gameObject.GetComponents<Component>().Where(c => !(c is Transform)))
 			{
 				text.WriteLine("  " + component.GetType().Name);
 				foreach (FieldInfo f in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))

@@ -63,13 +63,16 @@ namespace Host
 			lane.startAnchor = spawner.spawnNodes[0];
 			lane.endAnchor = spawner.spawnNodes[1];
 
-			game.nBackBoss = Boss<NBackAssessmentEnemy>("NBackBoss", false);
+			game.nBackBoss = Boss<NBackAssessmentEnemy, CreepAdapter>("NBackBoss");
 			var stimulus = Stimulus("NBackStimulus", game.nBackBoss.transform);
 			game.nBackBoss.GetComponent<NBackAssessmentEnemy>().currentStimulus = stimulus;
-			game.stopTaskBoss = Boss<StopTaskAssessmentEnemy>("StopTaskBoss", false);
+			game.stopTaskBoss = Boss<StopTaskAssessmentEnemy, TankerAdapter>("StopTaskBoss");
+			var tanker = Find<TankerAdapter>("StopTaskBossModel");
+			tanker.shield = Make("Shield", tanker.transform, Vector3.zero, false);
+			tanker.shieldFizzle = tanker.shield.AddComponent<ParticleSystem>();
 
 			var bossSpawner = Make("BossSpawner", null, new Vector3(8, 0, 0)).AddComponent<EnemySpawner>();
-			bossSpawner.enemyPrefabs.Add(Boss<BossEnemy>("BossEnemy", false));
+			bossSpawner.enemyPrefabs.Add(Boss<BossEnemy, RPGCharacterAdapter>("BossEnemy"));
 
 			Tutorial<TutorialSequenceManager>("BrawlTutorial", Game.BrawlModes.Twitch, player, Tutor<SimpleTutorialEnemy>("SimpleTutorialEnemy", ui), null);
 			var memoryTutor = Tutor<MemoryTutorialEnemy>("MemoryTutorialEnemy", ui);
@@ -164,15 +167,14 @@ namespace Host
 			return o;
 		}
 
-		static GameObject Boss<T>(string name, bool active) where T : Enemy
+		static GameObject Boss<T, TAdapter>(string name) where T : Enemy where TAdapter : AnimationAdapter
 		{
 			var o = Enemy<T>(name, Color.white);
 			var boss = o.GetComponent<T>();
 			boss.hitpoints = 5;
 			boss.targetDistanceMin = boss.targetDistanceMax = 2;
-			Model(name + "Model", o.transform, Vector3.zero, Color.white).AddComponent<RPGCharacterAdapter>();
+			Model(name + "Model", o.transform, Vector3.zero, Color.white).AddComponent<TAdapter>();
 			o.transform.position = new Vector3(8, 0, 0);
-			o.SetActive(active);
 			return o;
 		}
 
