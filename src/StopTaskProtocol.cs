@@ -337,8 +337,8 @@ public class StopTaskProtocol : AbstractProtocol
             onShowStop();
         }
 
-        // Created before its begin times exist, then filled from stimulusEvent. If the stop fires
-        // before the stimulus, stimulusEvent is still null and this throws.
+        // Created before its begin times exist, then filled from stimulusEvent, which the
+        // assessment shows first.
         var stopEvent = new StopTaskDataEvent(StopTaskDataEvent.EventType.Stop, this.currentTrialInBlock, this.currentBlock, this.currentTrial, ResponseAccuracy.Null, ResponseInhibition.Null, -1, -1, -1, -1, this.stopwatch.ElapsedSeconds(), -1);
         dataManager.AddData(stopEvent);
         waitingForUpdateEndClose.Add(stopEvent);
@@ -570,10 +570,10 @@ public class StopTaskProtocol : AbstractProtocol
             }
             EndIntermission();
         }
-        // The stop cue is checked before the phase changes, so it can come during fixation if
-        // currentStopDelay is 0. For example, with fixate 0.5 and delay 0.25 it shows at timer
-        // 0.75.
-        if (isATargetTrial[currentTrialInBlock] && !stopShown && (timer > (config.fixateDuration + currentStopDelay))) {
+        // The stop cue waits for the stimulus, even when currentStopDelay is 0 or a long frame
+        // passes both times at once. For example, with fixate 0.5 and delay 0.25 it shows at
+        // timer 0.75.
+        if (isATargetTrial[currentTrialInBlock] && !stopShown && stimulusEvent != null && (timer > (config.fixateDuration + currentStopDelay))) {
             stopShown = true;
             ShowStop();
         }

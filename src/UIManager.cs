@@ -144,7 +144,6 @@ public class UIManager : MonoBehaviour
 			return;
 		}
 
-		Save.signedIn = false;
 		signInManager.signInError.text = request.responseCode == 0 ? "Cannot reach the server" : "Sign in failed: " + request.downloadHandler.text;
 		signInManager.signInErrorAnimator.SetTrigger("pulse1");
 	}
