@@ -105,12 +105,25 @@ namespace Host
 				Type type = component.GetType();
 				FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
 				PropertyInfo property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-				if (field != null) field.SetValue(component, Convert(value, field.FieldType));
+				MethodInfo addListener = field == null ? null : field.FieldType.GetMethod("AddListener");
+				if (addListener != null) Listen(field.GetValue(component), addListener, value.Split(' '));
+				else if (field != null) field.SetValue(component, Convert(value, field.FieldType));
 				else if (property != null && property.CanWrite) property.SetValue(component, Convert(value, property.PropertyType));
 				else continue;
 				return;
 			}
 			throw new ArgumentException(gameObject.name + " has no public " + name);
+		}
+
+		/// <summary>
+		/// Hooks "OBJECT METHOD" onto an event, as the inspector's event list does.
+		/// </summary>
+		static void Listen(object unityEvent, MethodInfo addListener, string[] target)
+		{
+			Type handler = addListener.GetParameters()[0].ParameterType;
+			Type[] arguments = handler.GetMethod("Invoke").GetParameters().Select(p => p.ParameterType).ToArray();
+			Component component = Find(target[0]).GetComponents<Component>().First(c => c.GetType().GetMethod(target[1], arguments) != null);
+			addListener.Invoke(unityEvent, new object[] { Delegate.CreateDelegate(handler, component, component.GetType().GetMethod(target[1], arguments)) });
 		}
 
 		static object Convert(string value, Type type)
