@@ -51,7 +51,7 @@ public class ConfigFile {
 					// Splits at the first '=' only, so values may themselves contain '='.
 					var pair = line.Split(separators, 2);
 
-					if (pair.Length > 0) {
+					if (pair[0].Trim().Length > 0) {
 						var key = pair[0].Trim().ToLowerInvariant();
 
 						// Ignore commented

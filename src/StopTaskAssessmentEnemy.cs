@@ -110,10 +110,9 @@ public class StopTaskAssessmentEnemy : Enemy {
         if (data.responseInhibition == StopTaskProtocol.ResponseInhibition.FailedToInhibit)
             attackType = AttackType.Null;
 
-        // Only a correct response with inhibition recorded as Inhibited cancels the attack and
-        // scores.
+        // Only a correct response on a go trial (no stop to fail) cancels the attack and scores.
         if (data.responseAccuracy == StopTaskProtocol.ResponseAccuracy.Correct &&
-            data.responseInhibition == StopTaskProtocol.ResponseInhibition.Inhibited) {
+            data.responseInhibition == StopTaskProtocol.ResponseInhibition.Null) {
             CancelAttack();
             UpdateHealthBar();
             AwardAttackingPoints(data);

@@ -19,6 +19,7 @@ public class UIManager : MonoBehaviour
 	public GameObject startMenu;
 	public GameObject assessmentsLayout;
 	public SignInManager signInManager;
+	public ServerDropdownManager serverDropdownManager;
 
 	[Header("N-back symbols, indexed by stimulus")]
 	public List<Sprite> colours;
@@ -48,6 +49,16 @@ public class UIManager : MonoBehaviour
 	public GameObject highScoreGroup;
 	public List<TextMeshProUGUI> highScoreTexts;
 	public List<Animator> highScoreAnimators;
+
+	void Update()
+	{
+		// A server change signs the player out and asks for the sign-in panel again.
+		if (serverDropdownManager != null && serverDropdownManager.openSignInMenu)
+		{
+			serverDropdownManager.openSignInMenu = false;
+			signInManager.InitSignInPanel();
+		}
+	}
 
 	public List<Sprite> GetNBackIcons(NBackProtocolConfig.SymbolTypes symbolType)
 	{

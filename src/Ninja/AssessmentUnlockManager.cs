@@ -30,6 +30,7 @@ namespace Ninja
             {
                 unlockClick.onClick += ToggleClicked;
             }
+            InitUnlockAssessments();
         }
 
         public void InitUnlockAssessments()

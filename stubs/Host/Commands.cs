@@ -103,6 +103,9 @@ namespace Host
 			foreach (Component component in gameObject.GetComponents<Component>())
 			{
 				Type type = component.GetType();
+				// A player cannot change a control that is not interactable.
+				var control = component as UnityEngine.UI.Selectable;
+				if (control != null && !control.interactable && name != "interactable") throw new ArgumentException(gameObject.name + " is not interactable");
 				FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
 				PropertyInfo property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
 				MethodInfo addListener = field == null ? null : field.FieldType.GetMethod("AddListener");

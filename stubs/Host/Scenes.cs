@@ -39,7 +39,8 @@ namespace Host
 			var ground = Make("Ground").AddComponent<InfiniteTileManager>();
 			ground.cameraPosition = camera.transform;
 			ground.tilesLoop = new List<GameObject>();
-			for (int i = 0; i < 3; i++) ground.tilesLoop.Add(Model("Tile" + (i + 1), ground.transform, new Vector3((i - 1) * ground.xTileLength, 0, 0)));
+			// The loop lays its tiles one length apart from the camera's start x, left to right.
+			for (int i = 0; i < 3; i++) ground.tilesLoop.Add(Model("Tile" + (i + 1), ground.transform, new Vector3(i * ground.xTileLength, 0, 0)));
 
 			var game = Make("Game").AddComponent<Game>();
 			game.player = player;
@@ -254,6 +255,7 @@ namespace Host
 			ui.attackUpBlue = Animated("HintUpBlue", o.transform, false);
 			ui.attackDownPurple = Animated("HintDownPurple", o.transform, false);
 			ui.bossHealthSlider = Make("BossHealth", o.transform).AddComponent<Slider>();
+			ui.bossHealthSlider.value = 1;
 
 			ui.highScoreGroup = Make("HighScores", o.transform, Vector3.zero, false);
 			ui.highScoreTexts = new List<TextMeshProUGUI>();
@@ -287,6 +289,7 @@ namespace Host
 			server.passwordInput = Field("ServerPassword", server.passwordLayout.transform, server.OnEndEdit);
 			server.errorMessage = Text("ServerError", server.transform, string.Empty);
 			server.errorAnimator = server.errorMessage.gameObject.AddComponent<Animator>();
+			ui.serverDropdownManager = server;
 
 			var toggles = Make("ServerToggles", settings.transform).AddComponent<ServerToggleManager>();
 			toggles.prod = Toggle("ProductionToggle", toggles.transform, toggles.ClickedProductionServerToggle);
@@ -325,7 +328,7 @@ namespace Host
 			var fpsManager = fps.gameObject.AddComponent<FramesPerSecondToggleManager>();
 			fpsManager.textObject = fpsText;
 
-			var instructions = Make("Instructions", settings.transform).AddComponent<InstructionsManager>();
+			var instructions = Make("Instructions", ui.transform).AddComponent<InstructionsManager>();
 			instructions.zeroBackTarget = Make("ZeroBackTarget", instructions.transform).AddComponent<Image>();
 			instructions.symbolATarget = new List<Image> { Make("SymbolA", instructions.transform).AddComponent<Image>() };
 			instructions.symbolB = new List<Image> { Make("SymbolB", instructions.transform).AddComponent<Image>() };

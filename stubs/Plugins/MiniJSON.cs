@@ -15,7 +15,7 @@ namespace MiniJSON
 		public static object Deserialize(string json)
 		{
 			if (json == null) return null;
-			try { return Plain(JToken.Parse(json)); }
+			try { return Plain(JToken.ReadFrom(new JsonTextReader(new System.IO.StringReader(json)) { DateParseHandling = DateParseHandling.None })); }
 			catch (JsonReaderException) { return null; }
 		}
 

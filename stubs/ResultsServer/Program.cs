@@ -199,11 +199,10 @@ public class ResultsServer
 		server.Start();
 		Console.WriteLine("Results server stand-in listening on {0} (localhost only), results in {1}, accounts: {2}",
 			server.Prefix, server.ResultsFolder, accounts.Count == 0 ? "none" : string.Join(", ", accounts.Keys));
-		Console.WriteLine("Close standard input or press Ctrl+C to stop.");
+		Console.WriteLine("Press Ctrl+C to stop.");
 
 		var done = new ManualResetEventSlim();
 		Console.CancelKeyPress += (sender, e) => { e.Cancel = true; done.Set(); };
-		new Thread(() => { while (Console.In.ReadLine() != null) { } done.Set(); }) { IsBackground = true }.Start();
 		done.Wait();
 
 		server.Stop();
