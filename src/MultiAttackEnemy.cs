@@ -19,6 +19,7 @@ public class MultiAttackEnemy : Enemy {
         // vulnerability is the opposite of this roll.
         currentVulnerability = UnityEngine.Random.value > 0.5f ? Actor.AttackType.High : Actor.AttackType.Low;
         SwitchVulnerabilityColour();
+        BeginStimulusEvent();
 
         // Random.Range with ints excludes the upper bound, so this yields 2 to 5 hitpoints; larger
         // preset values are kept.
