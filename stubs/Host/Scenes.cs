@@ -46,13 +46,13 @@ namespace Host
 			game.player = player;
 			var framerate = Make("Framerate").AddComponent<Framerate>();
 
-			var ui = UI(game, player);
+			var ui = UI(player);
 			framerate.textObject = Find<TextMeshProUGUI>("FpsText");
 			game.uiManager = ui;
 			game.signInManager = ui.signInManager;
 			game.instructions = Find<InstructionsManager>("Instructions");
 
-			var prefabs = new[] { Roller(), Orb(), Emok(), Creep(ui) };
+			var prefabs = new[] { Roller(), Orb(), Emok(), Creep() };
 			var spawner = Make("EnemyWaveSpawner", null, Vector3.zero, false).AddComponent<EnemyWaveSpawner>();
 			spawner.timeBetweenEnemies = 1.5f;
 			spawner.timeBetweenWaves = 3;
@@ -75,9 +75,9 @@ namespace Host
 			var bossSpawner = Make("BossSpawner", null, new Vector3(8, 0, 0)).AddComponent<EnemySpawner>();
 			bossSpawner.enemyPrefabs.Add(Boss<BossEnemy, RPGCharacterAdapter>("BossEnemy"));
 
-			Tutorial<TutorialSequenceManager>("BrawlTutorial", Game.BrawlModes.Twitch, player, Tutor<SimpleTutorialEnemy>("SimpleTutorialEnemy", ui), null);
-			var memoryTutor = Tutor<MemoryTutorialEnemy>("MemoryTutorialEnemy", ui);
-			Tutorial<MemoryTutorialSequenceManager>("MemoryTutorial", Game.BrawlModes.Memory, player, memoryTutor, new[] { NBackProtocol.StimulusIntent.NonTarget, NBackProtocol.StimulusIntent.Target });
+			Tutorial<TutorialSequenceManager>("BrawlTutorial", Game.BrawlModes.Twitch, Tutor<SimpleTutorialEnemy>("SimpleTutorialEnemy"), null);
+			var memoryTutor = Tutor<MemoryTutorialEnemy>("MemoryTutorialEnemy");
+			Tutorial<MemoryTutorialSequenceManager>("MemoryTutorial", Game.BrawlModes.Memory, memoryTutor, new[] { NBackProtocol.StimulusIntent.NonTarget, NBackProtocol.StimulusIntent.Target });
 			return game;
 		}
 
@@ -98,13 +98,13 @@ namespace Host
 			var adapter = Model("PlayerModel", o.transform, Vector3.zero, Color.white).AddComponent<RPGCharacterAdapter>();
 			adapter.beamAnchorL = Make("BeamAnchorL", adapter.transform, new Vector3(-0.3f, 1.5f, 0));
 			adapter.beamAnchorR = Make("BeamAnchorR", adapter.transform, new Vector3(0.3f, 1.5f, 0));
-			adapter.blueBeam = Beam("BlueBeam", o.transform, Color.blue);
-			adapter.redBeam = Beam("RedBeam", o.transform, Color.red);
+			adapter.blueBeam = Beam("BlueBeam", o.transform);
+			adapter.redBeam = Beam("RedBeam", o.transform);
 			adapter.electrocute = Make("Electrocute", adapter.transform, Vector3.zero, false);
 			return player;
 		}
 
-		static Beam Beam(string name, Transform parent, Color colour)
+		static Beam Beam(string name, Transform parent)
 		{
 			var beam = Make(name, parent).AddComponent<Beam>();
 			var body = Make(name + "Body", null, Vector3.zero, false);
@@ -160,7 +160,7 @@ namespace Host
 			return o;
 		}
 
-		static GameObject Creep(UIManager ui)
+		static GameObject Creep()
 		{
 			var o = Enemy<MemoryEnemy>("MemoryEnemyCreep", Color.black);
 			Model("CreepModel", o.transform, Vector3.zero, Color.black).AddComponent<CreepAdapter>();
@@ -179,7 +179,7 @@ namespace Host
 			return o;
 		}
 
-		static GameObject Tutor<T>(string name, UIManager ui) where T : TutorialEnemy
+		static GameObject Tutor<T>(string name) where T : TutorialEnemy
 		{
 			var o = Enemy<T>(name, Color.green);
 			Model(name + "Model", o.transform, Vector3.zero, Color.green).AddComponent<RollerAdapter>();
@@ -197,7 +197,7 @@ namespace Host
 		/// A tutorial: two enemies walk up, one from each side, and wait; each is attacked once.
 		/// The memory tutorial's enemies show the given stimuli while they wait.
 		/// </summary>
-		static void Tutorial<T>(string name, Game.BrawlModes mode, Player player, GameObject tutor, NBackProtocol.StimulusIntent[] stimuli) where T : TutorialSequenceManager
+		static void Tutorial<T>(string name, Game.BrawlModes mode, GameObject tutor, NBackProtocol.StimulusIntent[] stimuli) where T : TutorialSequenceManager
 		{
 			var manager = Make(name).AddComponent<T>();
 			manager.tutorialMode = Game.Modes.Brawl;
@@ -231,7 +231,7 @@ namespace Host
 			return step;
 		}
 
-		static UIManager UI(Game game, Player player)
+		static UIManager UI(Player player)
 		{
 			var o = Make("UI");
 			var ui = o.AddComponent<UIManager>();
@@ -244,7 +244,7 @@ namespace Host
 			ui.startMenu = Make("StartMenu", o.transform);
 			Text("Title", ui.startMenu.transform, "Choose Mode and BrawlMode on Game, then call Game Play");
 			ui.assessmentsLayout = Make("AssessmentsLayout", ui.startMenu.transform, Vector3.zero, false);
-			Settings(ui, game);
+			Settings(ui);
 			ui.signInManager = SignIn(ui.startMenu.transform);
 
 			ui.highAttackCues = new List<GameObject> { Make("HighCueLeft", o.transform, Vector3.zero, false), Make("HighCueRight", o.transform, Vector3.zero, false) };
@@ -274,7 +274,7 @@ namespace Host
 			return ui;
 		}
 
-		static void Settings(UIManager ui, Game game)
+		static void Settings(UIManager ui)
 		{
 			var settings = Make("Settings", ui.startMenu.transform);
 
