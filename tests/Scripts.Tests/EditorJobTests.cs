@@ -13,18 +13,6 @@ namespace Scripts.Tests
 	/// </summary>
 	public class EditorJobTests
 	{
-		/// <summary>Runs host commands as typed, letting the frames run for each wait.</summary>
-		static void Do(GameScene scene, params string[] lines)
-		{
-			foreach (string line in lines)
-			{
-				var output = new StringWriter();
-				float wait = Host.Commands.Execute(line, output);
-				Assert.DoesNotContain("Cannot do", output.ToString());
-				if (wait > 0) scene.Run(wait);
-			}
-		}
-
 		static GameObject Spawned(string prefix) => Engine.Objects.Last(o => o.name.StartsWith(prefix + "(Clone)"));
 
 		[Fact]
@@ -37,14 +25,14 @@ namespace Scripts.Tests
 					var text = scene.Find<TextMeshProUGUI>("FpsText");
 					Assert.False(text.gameObject.activeInHierarchy);
 
-					Do(scene, "set FpsToggle isOn true", "wait 1");
+					Sessions.Do(scene, "set FpsToggle isOn true", "wait 1");
 					Assert.True(text.gameObject.activeInHierarchy);
 					Assert.Equal("60", text.text);
 					Assert.Equal(60, Framerate.Instance.fps, 0.5f);
 
-					Do(scene, "set FpsToggle isOn false", "wait 0.1");
+					Sessions.Do(scene, "set FpsToggle isOn false", "wait 0.1");
 					Assert.False(text.gameObject.activeInHierarchy);
-					Do(scene, "set FpsToggle isOn true");
+					Sessions.Do(scene, "set FpsToggle isOn true");
 					Assert.Empty(scene.Logged("Error"));
 				}
 				// FramesPerSecondToggleManager sets the toggle from UIManager.showFPS at its Start.
@@ -100,54 +88,54 @@ namespace Scripts.Tests
 			{
 				var player = scene.game.player;
 				// EditorOnly: the player's hit points at its Start.
-				Do(scene, "add Game EditorOnly", "set Game playerHitpoints 7", "wait 0.05");
+				Sessions.Do(scene, "add Game EditorOnly", "set Game playerHitpoints 7", "wait 0.05");
 				Assert.Equal(7, player.hitpoints);
 
 				// TestAnimationAdapter on the player: one-shot flags, the move toggle and the beam.
-				Do(scene, "add Player TestAnimationAdapter", "set Player beamToTest BlueBeam", "set Player beamStartAnchor BeamAnchorL",
+				Sessions.Do(scene, "add Player TestAnimationAdapter", "set Player beamToTest BlueBeam", "set Player beamStartAnchor BeamAnchorL",
 					"set Player beamEndAnchor BeamAnchorR", "set Player attackHi true", "set Player move true", "set Player beam true", "wait 0.05");
 				var animator = scene.Find<Animator>("PlayerModel");
 				Assert.Contains("Attack3Trigger", animator.triggers);
 				Assert.True(animator.bools["Moving"]);
 				Assert.True(scene.Find<Beam>("BlueBeam").isActive);
-				Do(scene, "set Player beam true", "set Player attackLo true", "wait 0.05");
+				Sessions.Do(scene, "set Player beam true", "set Player attackLo true", "wait 0.05");
 				Assert.False(scene.Find<Beam>("BlueBeam").isActive);
 				Assert.Contains("AttackKick2Trigger", animator.triggers);
 
 				// UITester on the UI: init hides the start menu, on shows and pulses the first high score, off hides them.
-				Do(scene, "add UI UITester", "set UI init true", "set UI on true", "wait 0.05");
+				Sessions.Do(scene, "add UI UITester", "set UI init true", "set UI on true", "wait 0.05");
 				Assert.False(Host.Commands.Find("StartMenu").activeSelf);
 				Assert.True(Host.Commands.Find("HighScores").activeSelf);
 				var first = scene.Find<Animator>("HighScore1");
 				Assert.True(first.enabled);
 				Assert.Equal(2, first.speed);
 				Assert.Contains("pulse1", first.triggers);
-				Do(scene, "set UI off true", "wait 0.05");
+				Sessions.Do(scene, "set UI off true", "wait 0.05");
 				Assert.False(Host.Commands.Find("HighScores").activeSelf);
 
 				// PerlinShake.startShake on the camera.
-				Do(scene, "set \"Main Camera\" startShake true", "wait 0.05");
+				Sessions.Do(scene, "set \"Main Camera\" startShake true", "wait 0.05");
 				Assert.True(scene.Find<PerlinShake>("Main Camera").isShaking);
 
 				// EnemySpawner.spawnNow, also outside play; TutorialEnemy.testAttack and testApproach on the tutorial
 				// enemy it spawns, once it has walked up and waits.
-				Do(scene, "set BrawlTutorialSpawner1 spawnNow true", "wait 3");
+				Sessions.Do(scene, "set BrawlTutorialSpawner1 spawnNow true", "wait 3");
 				var tutor = Spawned("SimpleTutorialEnemy").GetComponent<SimpleTutorialEnemy>();
 				Assert.Equal(Enemy.States.Idle, tutor.state);
-				Do(scene, "set \"" + tutor.name + "\" testAttack true", "wait 0.05");
+				Sessions.Do(scene, "set \"" + tutor.name + "\" testAttack true", "wait 0.05");
 				Assert.Equal(Enemy.States.Attacking, tutor.state);
-				Do(scene, "wait 2");
+				Sessions.Do(scene, "wait 2");
 				Assert.Equal(6, player.hitpoints);
 				tutor.transform.position = new Vector3(6, 0, 0);
-				Do(scene, "wait 0.5");
+				Sessions.Do(scene, "wait 0.5");
 				Assert.Equal(6, tutor.transform.position.x);
-				Do(scene, "set \"" + tutor.name + "\" testApproach true", "wait 0.05");
+				Sessions.Do(scene, "set \"" + tutor.name + "\" testApproach true", "wait 0.05");
 				Assert.Equal(Enemy.States.Moving, tutor.state);
 				Assert.True(tutor.transform.position.x < 6);
 				Assert.Contains("testApproach\n", scene.Logged("Log"));
 
 				// CustomClickEvent: a click hands its animator and delay to the event's handler.
-				Do(scene, "add Heart1 CustomClickEvent", "set Heart1 anim Heart1", "set Heart1 delay 0.5", "set Heart1 myEvent Heart1 ReceivingMethod", "call Heart1 OnPointerClick");
+				Sessions.Do(scene, "add Heart1 CustomClickEvent", "set Heart1 anim Heart1", "set Heart1 delay 0.5", "set Heart1 myEvent Heart1 ReceivingMethod", "call Heart1 OnPointerClick");
 				Assert.Contains(scene.Logged("Log"), l => l.StartsWith("ReceivingMethod Heart1") && l.EndsWith(" 0.5"));
 				Assert.Empty(scene.Logged("Error"));
 			}
@@ -158,10 +146,10 @@ namespace Scripts.Tests
 		{
 			using (var scene = new GameScene())
 			{
-				Do(scene, "call Game Play", "wait 0.1");
+				Sessions.Do(scene, "call Game Play", "wait 0.1");
 				var spawner = scene.Find<EnemyWaveSpawner>("EnemyWaveSpawner");
 				Assert.Equal(1, spawner.waveCount);
-				Do(scene, "set EnemyWaveSpawner doit true", "wait 0.05");
+				Sessions.Do(scene, "set EnemyWaveSpawner doit true", "wait 0.05");
 				Assert.Equal(2, spawner.waveCount);
 				Assert.False(spawner.doit);
 			}
@@ -172,10 +160,10 @@ namespace Scripts.Tests
 		{
 			using (var scene = new GameScene())
 			{
-				Do(scene, "set Game Mode StopTaskAssessment", "call Game Play", "wait 1");
+				Sessions.Do(scene, "set Game Mode StopTaskAssessment", "call Game Play", "wait 1");
 				var boss = scene.Find<StopTaskAssessmentEnemy>("StopTaskBoss");
 				Assert.True(boss.distanceToTarget < 2.5f);
-				Do(scene, "add Game TestAssessmentEnemy", "set Game assessmentEnemy StopTaskBoss", "set Game teleport true", "wait 0.02");
+				Sessions.Do(scene, "add Game TestAssessmentEnemy", "set Game assessmentEnemy StopTaskBoss", "set Game teleport true", "wait 0.02");
 				Assert.True(boss.distanceToTarget > 6, "distance " + boss.distanceToTarget);
 				Assert.Equal(Enemy.States.Moving, boss.state);
 				Assert.False(scene.Find<TestAssessmentEnemy>("Game").teleport);

@@ -27,15 +27,6 @@ namespace Scripts.Tests
 
 		static List<Enemy> Enemies => EnemyRegistry.GetEnemies().ToList();
 
-		/// <summary>Before start: signed in earlier to the development server (the stand-in).</summary>
-		static void SignedIn(string dataPath)
-		{
-			Save.serverAddress = WebTools.devServer;
-			Save.alias = LocalServer.Alias;
-			Save.password = LocalServer.Password;
-			Save.signedIn = true;
-		}
-
 		static List<JObject> Delivered(GameScene scene, LocalServer server, int count)
 		{
 			scene.RunUntil(() => server.Results().Length == count);
@@ -112,7 +103,7 @@ namespace Scripts.Tests
 		public void Twitch_EnemiesWalkUpTheLaneAndAreBeaten_TheirHitsCostHearts_DeathShowsTheHighScore_EmokResultsAreSent()
 		{
 			using (var server = new LocalServer())
-			using (var scene = new GameScene(SignedIn))
+			using (var scene = new GameScene(Sessions.SignedIn))
 			{
 				var game = scene.game;
 				Player player = game.player;
@@ -165,7 +156,7 @@ namespace Scripts.Tests
 		public void Memory_CreepsShowSymbols_LowAnswersSameHighDifferent_WrongAnswersMissAndBringTheHint_ResultsAreSent()
 		{
 			using (var server = new LocalServer())
-			using (var scene = new GameScene(SignedIn))
+			using (var scene = new GameScene(Sessions.SignedIn))
 			{
 				var game = scene.game;
 				var ui = game.uiManager;
@@ -220,7 +211,7 @@ namespace Scripts.Tests
 		public void Mixed_BringsCreepsAndEmoksAtOnce_BothFreeformResultsAreSent()
 		{
 			using (var server = new LocalServer())
-			using (var scene = new GameScene(SignedIn))
+			using (var scene = new GameScene(Sessions.SignedIn))
 			{
 				var game = scene.game;
 				scene.RunUntil(() => Save.authCode >= 0);
