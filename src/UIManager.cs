@@ -156,6 +156,6 @@ public class UIManager : MonoBehaviour
 		}
 
 		signInManager.signInError.text = request.responseCode == 0 ? "Cannot reach the server" : "Sign in failed: " + request.downloadHandler.text;
-		signInManager.signInErrorAnimator.SetTrigger("pulse1");
+		Pulse(signInManager.signInErrorAnimator);
 	}
 }

@@ -34,11 +34,11 @@ namespace Host
 						break;
 					case "call":
 						GameObject target = Find(words[1]);
-						if (words.Length > 3) target.SendMessage(words[2], Argument(Rest(words, 3)));
+						if (words.Length > 3) target.SendMessage(words[2], Rest(words, 3));
 						else target.SendMessage(words[2]);
 						break;
 					case "type":
-						var field = Find(words[1]).GetComponent<TMP_InputField>();
+						var field = Usable(Find(words[1]).GetComponent<TMP_InputField>());
 						string text = Rest(words, 2);
 						field.text = text;
 						field.onEndEdit.Invoke(text);
@@ -77,17 +77,6 @@ namespace Host
 			return float.Parse(text, CultureInfo.InvariantCulture);
 		}
 
-		static object Argument(string text)
-		{
-			int i;
-			float f;
-			bool b;
-			if (int.TryParse(text, out i)) return i;
-			if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out f)) return f;
-			if (bool.TryParse(text, out b)) return b;
-			return text;
-		}
-
 		/// <summary>
 		/// The named object, active ones first.
 		/// </summary>
@@ -98,14 +87,21 @@ namespace Host
 			return found;
 		}
 
+		/// <summary>
+		/// A player can use only a control that is shown and interactable.
+		/// </summary>
+		static T Usable<T>(T control) where T : UnityEngine.UI.Selectable
+		{
+			if (!control.gameObject.activeInHierarchy || !control.interactable) throw new ArgumentException(control.gameObject.name + " is not shown or not interactable");
+			return control;
+		}
+
 		static void Set(GameObject gameObject, string name, string value)
 		{
 			foreach (Component component in gameObject.GetComponents<Component>())
 			{
 				Type type = component.GetType();
-				// A player cannot change a control that is not interactable.
-				var control = component as UnityEngine.UI.Selectable;
-				if (control != null && !control.interactable && name != "interactable") throw new ArgumentException(gameObject.name + " is not interactable");
+				if (component is UnityEngine.UI.Selectable && name != "interactable") Usable((UnityEngine.UI.Selectable)component);
 				FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
 				PropertyInfo property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
 				MethodInfo addListener = field == null ? null : field.FieldType.GetMethod("AddListener");

@@ -29,6 +29,11 @@ namespace Host
 			double waitUntil = 0, lastFrame = 0;
 			while (true)
 			{
+				// A frame first, so the scene has started before the first command, as in the player.
+				double now = clock.Elapsed.TotalSeconds;
+				Engine.Frame((float)Math.Min(now - lastFrame, 0.1));
+				lastFrame = now;
+
 				string command;
 				while (clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out command))
 				{
@@ -37,9 +42,6 @@ namespace Host
 				}
 				if (lines.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil) return 0;
 
-				double now = clock.Elapsed.TotalSeconds;
-				Engine.Frame((float)Math.Min(now - lastFrame, 0.1));
-				lastFrame = now;
 				double sleep = lastFrame + 1.0 / 60 - clock.Elapsed.TotalSeconds;
 				if (sleep > 0) Thread.Sleep(TimeSpan.FromSeconds(sleep));
 			}

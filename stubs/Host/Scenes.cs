@@ -44,10 +44,9 @@ namespace Host
 
 			var game = Make("Game").AddComponent<Game>();
 			game.player = player;
-			var framerate = Make("Framerate").AddComponent<Framerate>();
+			Make("Framerate").AddComponent<Framerate>();
 
 			var ui = UI(player);
-			framerate.textObject = Find<TextMeshProUGUI>("FpsText");
 			game.uiManager = ui;
 			game.signInManager = ui.signInManager;
 			game.instructions = Find<InstructionsManager>("Instructions");
@@ -226,7 +225,6 @@ namespace Host
 			var step = o.AddComponent<TutorialSequenceObject>();
 			step.sequenceManager = manager;
 			step.activations = new List<GameObject> { Text(name + "Text", o.transform, text).gameObject };
-			step.memoryAttack = NBackProtocol.StimulusIntent.Null;
 			manager.sequenceObjects.Add(o);
 			return step;
 		}

@@ -78,9 +78,9 @@ namespace Scripts.Tests
 				scene.RunUntil(() => Save.authCode >= 0);
 				var config = (StopTaskProtocolConfig)game.StopTask.config;
 				Sessions.Short(config, trials: 4, targets: 2, blocks: 2);
-				config.stimulusDuration = 0.3f;
-				config.trialDuration = 0.45f;
-				config.initialStopDelay = 0.04f;
+				config.stimulusDuration = 0.45f;
+				config.trialDuration = 0.85f;
+				config.initialStopDelay = 0.1f;
 				config.stopDelayDelta = 0.02f;
 				game.Mode = Game.Modes.StopTaskAssessment;
 				game.Play();
@@ -101,7 +101,7 @@ namespace Scripts.Tests
 					scene.RunUntil(() => stop.currentTrial == trial && stop.trialState == TrialState.Stimulus);
 					float delay = stop.currentStopDelay;
 					// Past the moment a stop would show.
-					scene.RunUntil(() => stop.trialTime > config.fixateDuration + delay + 0.06f);
+					scene.RunUntil(() => stop.trialTime > config.fixateDuration + delay + 0.15f);
 					Assert.Equal(TrialState.Stimulus, stop.trialState);
 					int score = game.score;
 					string answer = shown == 0 ? "RightLo" : "RightHi";   // Low 0, High 1

@@ -19,6 +19,7 @@ namespace Scripts.Tests
 		public readonly string dataPath;
 		public readonly Game game;
 		public readonly List<(string level, string message)> logs = new List<(string, string)>();
+		readonly string previousDataPath = Environment.GetEnvironmentVariable("NINJA_DATA_PATH");
 
 		/// <param name="beforeStart">runs on the fresh data folder before the scene is built, e.g. to
 		/// leave saved preferences or unsent results as an earlier run would.</param>
@@ -95,6 +96,7 @@ namespace Scripts.Tests
 		{
 			Debug.Logged -= OnLogged;
 			Engine.Reset();
+			Environment.SetEnvironmentVariable("NINJA_DATA_PATH", previousDataPath);
 			try { Directory.Delete(dataPath, true); } catch (IOException) { }
 		}
 	}

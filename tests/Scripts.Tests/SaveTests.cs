@@ -18,6 +18,7 @@ namespace Scripts.Tests
 	{
 		readonly string dataPath = Path.Combine(Path.GetTempPath(), "ninja-save-tests-" + Guid.NewGuid().ToString("N"));
 		readonly List<string> logs = new List<string>();
+		readonly string previousDataPath = Environment.GetEnvironmentVariable("NINJA_DATA_PATH");
 		readonly Action<string, string> onLogged;
 
 		public SaveTests()
@@ -35,6 +36,7 @@ namespace Scripts.Tests
 		{
 			UnityEngine.Debug.Logged -= onLogged;
 			Engine.Reset();
+			Environment.SetEnvironmentVariable("NINJA_DATA_PATH", previousDataPath);
 			try { Directory.Delete(dataPath, true); } catch (IOException) { }
 		}
 

@@ -44,9 +44,10 @@ namespace Scripts.Tests
 			config.trialsPerBlock = trials;
 			config.targetsPerBlock = targets;
 			config.blocksPerAssessment = blocks;
-			config.fixateDuration = 0.1f;
-			config.stimulusDuration = 0.2f;
-			config.trialDuration = 0.35f;
+			// Windows of a quarter second or more, so a slow frame does not move a press into the next.
+			config.fixateDuration = 0.25f;
+			config.stimulusDuration = 0.3f;
+			config.trialDuration = 0.6f;
 			config.intermissionDuration = 0.1f;
 		}
 
