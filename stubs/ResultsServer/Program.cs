@@ -6,7 +6,7 @@
 //   POST /results  form alias, authCode, json  -> valid alias, auth code and JSON object: stored as a
 //                                                 file in the results folder, 200; bad credentials 401,
 //                                                 missing or invalid JSON 400
-// Forms may be application/x-www-form-urlencoded or multipart/form-data.
+// Forms are application/x-www-form-urlencoded, as the engine stand-in's WWWForm sends them.
 // Accounts come from the command line; an account's auth code is derived from its alias and
 // password, so it stays valid across restarts of the stand-in.
 // Usage: dotnet run --project stubs/ResultsServer -- [--port 5080] [--results DIR] alias:password ...
@@ -136,22 +136,6 @@ public class ResultsServer
 			body = reader.ReadToEnd();
 
 		var form = new Dictionary<string, string>();
-		string type = request.ContentType ?? string.Empty;
-		int boundaryAt = type.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
-		if (type.StartsWith("multipart/form-data", StringComparison.OrdinalIgnoreCase) && boundaryAt >= 0)
-		{
-			string boundary = "--" + type.Substring(boundaryAt + 9).Split(';')[0].Trim('"', ' ');
-			foreach (string part in body.Split(boundary))
-			{
-				int headersEnd = part.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-				int nameAt = part.IndexOf("name=\"", StringComparison.Ordinal);
-				if (headersEnd < 0 || nameAt < 0 || nameAt > headersEnd) continue;
-				string name = part.Substring(nameAt + 6, part.IndexOf('"', nameAt + 6) - nameAt - 6);
-				string value = part.Substring(headersEnd + 4);
-				form[name] = value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
-			}
-			return form;
-		}
 		foreach (string pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries))
 		{
 			string[] nameValue = pair.Split('=', 2);

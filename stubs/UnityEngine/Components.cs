@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: renderers, materials, animators, sound and effects, cameras and
-// assets. Nothing is drawn, animated or heard: these keep what the scripts set, as data that the
-// host's `show` and the tests can read. Physics finds nothing; GUI draws nothing.
+// assets. Nothing is drawn, animated or heard: of what the scripts set, these keep as data what the
+// host's `show` and the tests read. Physics finds nothing; GUI draws nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,11 +13,10 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader;
 		public Color color = Color.white;
 
-		public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-		public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
+		public Material(Shader shader) { name = shader?.name ?? ""; }
+		public Material(Material source) { color = source.color; name = source.name; }
 	}
 
 	public class Texture : Object { }
@@ -49,8 +48,6 @@ namespace UnityEngine
 	public class LineRenderer : Renderer
 	{
 		public List<Vector3> positions = new List<Vector3>();
-		public Color startColor = Color.white, endColor = Color.white;
-		public float startWidth = 1, endWidth = 1;
 
 		public void SetVertexCount(int count)
 		{
@@ -64,19 +61,16 @@ namespace UnityEngine
 			positions[index] = position;
 		}
 
-		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+		public void SetColors(Color start, Color end) { }
+		public void SetWidth(float start, float end) { }
 	}
 
-	/// <summary>Keeps the parameters and triggers set; no state machine runs.</summary>
+	/// <summary>Keeps the triggers and bools set; no state machine runs.</summary>
 	public class Animator : Behaviour
 	{
 		/// <summary>Triggers set and not reset, oldest first (the last 50).</summary>
 		public readonly List<string> triggers = new List<string>();
 		public readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-		public readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-		/// <summary>The state last asked for by Play.</summary>
-		public string playing;
 		public float speed = 1;
 
 		public void SetTrigger(string name)
@@ -87,22 +81,20 @@ namespace UnityEngine
 		}
 		public void ResetTrigger(string name) => triggers.Remove(name);
 		public void SetBool(string name, bool value) => bools[name] = value;
-		public void SetFloat(string name, float value) => floats[name] = value;
-		public void Play(string stateName) => playing = stateName;
+		public void SetFloat(string name, float value) { }
+		public void Play(string stateName) { }
 	}
 
-	/// <summary>Plays nothing; counts the plays.</summary>
+	/// <summary>Plays nothing.</summary>
 	public class AudioSource : Behaviour
 	{
-		public int playCount;
-		public void Play() => playCount++;
+		public void Play() { }
 	}
 
-	/// <summary>Emits nothing; counts the plays.</summary>
+	/// <summary>Emits nothing.</summary>
 	public class ParticleSystem : Component
 	{
-		public int playCount;
-		public void Play() => playCount++;
+		public void Play() { }
 	}
 
 	public class Camera : Behaviour

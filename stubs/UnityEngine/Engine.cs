@@ -18,7 +18,7 @@ namespace UnityEngine
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<(MonoBehaviour owner, string method, double due)> invokes = new List<(MonoBehaviour, string, double)>();
-		static readonly List<(Object target, double due)> destroys = new List<(Object, double)>();
+		static readonly List<Object> destroys = new List<Object>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Assembly engineAssembly = typeof(Engine).Assembly;
 
@@ -27,8 +27,6 @@ namespace UnityEngine
 
 		/// <summary>The live GameObjects, in creation order (a snapshot).</summary>
 		public static IReadOnlyList<GameObject> Objects => objects.ToArray();
-
-		public static int FrameCount => Time.frameCount;
 
 		/// <summary>Runs one frame of deltaTime real seconds (scaled by Time.timeScale for game time).</summary>
 		public static void Frame(float deltaTime)
@@ -62,9 +60,9 @@ namespace UnityEngine
 			RunInvokes();
 			Each("LateUpdate");
 
-			var due = destroys.Where(d => d.due <= Time.now).ToList();
-			destroys.RemoveAll(d => d.due <= Time.now);
-			foreach (var d in due) DestroyNow(d.target);
+			var due = destroys.ToArray();
+			destroys.Clear();
+			foreach (var d in due) DestroyNow(d);
 			Input.EndFrame();
 		}
 
@@ -212,11 +210,7 @@ namespace UnityEngine
 			Refresh(Subtree(g));
 		}
 
-		internal static void Reparent(Transform t, Transform newParent, Action apply)
-		{
-			apply();
-			Refresh(Subtree(t.gameObject));
-		}
+		internal static void Reparent(Transform t) => Refresh(Subtree(t.gameObject));
 
 		internal static void SetEnabled(Behaviour b, bool value)
 		{
@@ -287,8 +281,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine { owner = mb };
-			co.stack.Push(routine);
+			var co = new Coroutine { owner = mb, routine = routine };
 			coroutines.Add(co);
 			Step(co);
 			return co;
@@ -297,21 +290,13 @@ namespace UnityEngine
 		/// <summary>Runs the coroutine up to its next wait.</summary>
 		static void Step(Coroutine co)
 		{
-			while (!co.finished)
-			{
-				if (co.stack.Count == 0) { co.finished = true; return; }
-				var top = co.stack.Peek();
-				bool more;
-				try { more = top.MoveNext(); }
-				catch (Exception e) { Debug.LogException(e, co.owner); co.finished = true; return; }
-				if (!more) { co.stack.Pop(); continue; }
-				object y = top.Current;
-				if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
-				co.waitingOn = y;
-				co.waitFrame = Time.frameCount;
-				if (y is WaitForSeconds w) co.resumeAt = Time.now + w.seconds;
-				return;
-			}
+			bool more;
+			try { more = co.routine.MoveNext(); }
+			catch (Exception e) { Debug.LogException(e, co.owner); co.finished = true; return; }
+			if (!more) { co.finished = true; return; }
+			co.waitingOn = co.routine.Current;
+			co.waitFrame = Time.frameCount;
+			if (co.waitingOn is WaitForSeconds w) co.resumeAt = Time.now + w.seconds;
 		}
 
 		static bool Ready(Coroutine co)
@@ -319,7 +304,6 @@ namespace UnityEngine
 			switch (co.waitingOn)
 			{
 				case WaitForSeconds _: return Time.now >= co.resumeAt;
-				case Coroutine other: return other.finished;
 				case AsyncOperation op: return op.isDone;
 				default: return Time.frameCount > co.waitFrame;
 			}
@@ -359,10 +343,10 @@ namespace UnityEngine
 
 		// ---- destroy -----------------------------------------------------------------------
 
-		internal static void Destroy(Object obj, float delay)
+		internal static void Destroy(Object obj)
 		{
 			if ((object)obj == null || obj.destroyed) return;
-			destroys.Add((obj, Time.now + delay));
+			destroys.Add(obj);
 		}
 
 		static void DestroyNow(Object obj)
@@ -400,19 +384,12 @@ namespace UnityEngine
 
 		// ---- instantiate -------------------------------------------------------------------
 
-		/// <summary>Clones an object with its children and components; references into the cloned
+		/// <summary>Clones a GameObject with its children and components; references into the cloned
 		/// hierarchy point at the clones. Awake and OnEnable run if the clone is active.</summary>
 		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
 		{
 			if ((object)original == null || original.destroyed) throw new ArgumentException("The Object you want to instantiate is null.");
-			var source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null)
-			{
-				var copy = original is Material mat ? new Material(mat)
-					: (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			var source = (GameObject)original;
 			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 			var pairs = new List<(Component, Component)>();
 			var root = CloneTree(source, null, map, pairs);
@@ -421,7 +398,7 @@ namespace UnityEngine
 			root.transform.localRotation = rotation ?? source.transform.rotation;
 			foreach (var (from, to) in pairs) CopyFields(from, to, from.GetType(), map, 0);
 			Refresh(Subtree(root));
-			return (Object)map[original];
+			return root;
 		}
 
 		static GameObject CloneTree(GameObject source, GameObject parent, Dictionary<object, object> map, List<(Component, Component)> pairs)
@@ -536,7 +513,7 @@ namespace UnityEngine
 		/// <summary>This frame's game time; fixedDeltaTime inside FixedUpdate.</summary>
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedDeltaTime { get; internal set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
 	}
@@ -554,7 +531,6 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -572,7 +548,7 @@ namespace UnityEngine
 		public static void SimulateButtonDown(string buttonName) { lock (gate) pendingButtons.Add(buttonName); }
 		public static void SimulateTouch(Vector2 position)
 		{
-			lock (gate) pendingTouches.Add(new Touch { fingerId = pendingTouches.Count, position = position, phase = TouchPhase.Began });
+			lock (gate) pendingTouches.Add(new Touch { position = position, phase = TouchPhase.Began });
 		}
 
 		public static bool GetKeyDown(KeyCode key) => keys.Contains(key);

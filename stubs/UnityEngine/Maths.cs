@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static Vector2 zero => new Vector2(0, 0);
 
 		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
 	}
@@ -72,7 +71,6 @@ namespace UnityEngine
 
 		/// <summary>Rotation by z degrees about Z, then x about X, then y about Y (Unity's order).</summary>
 		public static Quaternion Euler(float x, float y, float z) => Axis(y, 1) * Axis(x, 0) * Axis(z, 2);
-		public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
 
 		public Vector3 eulerAngles
 		{
@@ -86,7 +84,6 @@ namespace UnityEngine
 				else { ey = Math.Atan2(-m20, m00); ez = 0; }
 				return new Vector3(Deg(ex), Deg(ey), Deg(ez));
 			}
-			set { this = Euler(value); }
 		}
 
 		static float Deg(double radians)
@@ -218,7 +215,6 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 
 		public static float Abs(float f) => Math.Abs(f);
-		public static float Min(float a, float b) => a < b ? a : b;
 		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 		public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;

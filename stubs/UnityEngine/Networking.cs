@@ -3,7 +3,6 @@
 // frame after it is done.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -24,20 +23,14 @@ namespace UnityEngine.Networking
 		public string text { get; internal set; } = "";
 	}
 
-	public class UnityWebRequestAsyncOperation : AsyncOperation
-	{
-		public UnityWebRequest webRequest { get; internal set; }
-	}
+	public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
 	public class UnityWebRequest : IDisposable
 	{
-		public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-
 		static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
 		readonly HttpMethod verb;
 		readonly List<KeyValuePair<string, string>> form;
-		readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
 		UnityWebRequestAsyncOperation operation;
 
 		UnityWebRequest(string url, HttpMethod verb, List<KeyValuePair<string, string>> form)
@@ -50,11 +43,8 @@ namespace UnityEngine.Networking
 		public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, HttpMethod.Get, null);
 		public static UnityWebRequest Post(string uri, WWWForm formData) =>
 			new UnityWebRequest(uri, HttpMethod.Post, new List<KeyValuePair<string, string>>(formData?.fields ?? new List<KeyValuePair<string, string>>()));
-		public static UnityWebRequest Post(string uri, Dictionary<string, string> formFields) =>
-			new UnityWebRequest(uri, HttpMethod.Post, formFields?.ToList() ?? new List<KeyValuePair<string, string>>());
 
-		public string url { get; set; }
-		public string method => verb.Method;
+		public string url { get; }
 		/// <summary>Seconds before giving up; 0 waits for ever.</summary>
 		public int timeout { get; set; }
 		/// <summary>The HTTP status; 0 while running or when no answer came.</summary>
@@ -62,18 +52,12 @@ namespace UnityEngine.Networking
 		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 		/// <summary>Null on success.</summary>
 		public string error { get; private set; }
-		public Result result { get; private set; } = Result.InProgress;
-		public bool isDone => operation != null && operation.isDone;
-		public bool isNetworkError => result == Result.ConnectionError || result == Result.DataProcessingError;
-		public bool isHttpError => result == Result.ProtocolError;
-
-		public void SetRequestHeader(string name, string value) => headers.Add(new KeyValuePair<string, string>(name, value));
 
 		/// <summary>Starts the exchange; yield the returned operation in a coroutine to wait for it.</summary>
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			if (operation != null) return operation;
-			operation = new UnityWebRequestAsyncOperation { webRequest = this };
+			operation = new UnityWebRequestAsyncOperation();
 			Task.Run(Exchange);
 			return operation;
 		}
@@ -85,17 +69,10 @@ namespace UnityEngine.Networking
 			{
 				using var message = new HttpRequestMessage(verb, url);
 				if (form != null) message.Content = new FormUrlEncodedContent(form);
-				foreach (var h in headers)
-					if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value)) message.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				using var response = await client.SendAsync(message, cancel.Token).ConfigureAwait(false);
 				downloadHandler.text = await response.Content.ReadAsStringAsync(cancel.Token).ConfigureAwait(false);
 				responseCode = (long)response.StatusCode;
-				if (response.IsSuccessStatusCode) result = Result.Success;
-				else
-				{
-					result = Result.ProtocolError;
-					error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
-				}
+				if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
 			}
 			catch (OperationCanceledException) when (cancel.IsCancellationRequested)
 			{
@@ -114,7 +91,6 @@ namespace UnityEngine.Networking
 		void Fail(string message)
 		{
 			responseCode = 0;
-			result = Result.ConnectionError;
 			error = message;
 		}
 

@@ -32,9 +32,8 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
 			(T)Engine.Clone(original, position, rotation);
 
-		/// <summary>Destroyed at the end of the frame (or once t seconds of game time have passed).</summary>
-		public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
-		public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
+		/// <summary>Destroyed at the end of the frame.</summary>
+		public static void Destroy(Object obj) => Engine.Destroy(obj);
 
 		/// <summary>The object's root survives SceneManager.LoadScene.</summary>
 		public static void DontDestroyOnLoad(Object target)
@@ -92,8 +91,6 @@ namespace UnityEngine
 			return default;
 		}
 
-		/// <summary>The first active object of that name.</summary>
-		public static GameObject Find(string name) => Engine.FindActive(g => g.name == name);
 		public static GameObject FindGameObjectWithTag(string tag) => Engine.FindActive(g => g.tag == tag);
 		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
@@ -142,11 +139,11 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	/// <summary>A running coroutine, as StartCoroutine returns it; yielding it waits for its end.</summary>
+	/// <summary>A running coroutine, as StartCoroutine returns it.</summary>
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal IEnumerator routine;
 		internal object waitingOn;
 		internal int waitFrame;
 		internal double resumeAt;
@@ -166,7 +163,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class HeaderAttribute : Attribute
 	{
-		public readonly string header;
-		public HeaderAttribute(string header) { this.header = header; }
+		public HeaderAttribute(string header) { }
 	}
 }

@@ -2,14 +2,10 @@
 // file, Resources, SystemInfo of this machine, JsonUtility, scenes and assertions. Android calls do
 // nothing here.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -31,9 +27,7 @@ namespace UnityEngine
 		public static void LogWarning(object message) => Write("Warning", message);
 		public static void LogError(object message) => Write("Error", message);
 		public static void LogFormat(string format, params object[] args) => Write("Log", string.Format(format, args));
-		public static void LogWarningFormat(string format, params object[] args) => Write("Warning", string.Format(format, args));
 		public static void LogErrorFormat(string format, params object[] args) => Write("Error", string.Format(format, args));
-		public static void LogException(Exception exception) => LogException(exception, null);
 		public static void LogException(Exception exception, Object context) =>
 			Write("Error", (context ? context.name + ": " : "") + exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace);
 	}
@@ -62,7 +56,6 @@ namespace UnityEngine
 	{
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; }
-		public override string ToString() => text;
 	}
 
 	public static class Resources
@@ -91,52 +84,26 @@ namespace UnityEngine
 		public static DeviceType deviceType => DeviceType.Desktop;
 		public static string deviceModel => RuntimeInformation.OSArchitecture + " " + RuntimeInformation.FrameworkDescription;
 		public static string deviceName => Environment.MachineName;
-		public static string processorType => CpuInfo("model name") ?? RuntimeInformation.ProcessArchitecture.ToString();
-		public static int processorFrequency => (int)double.Parse(CpuInfo("cpu MHz") ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+		public static string processorType => RuntimeInformation.ProcessArchitecture.ToString();
+		/// <summary>Unknown: 0.</summary>
+		public static int processorFrequency => 0;
 		public static string graphicsDeviceName => "Null Device";
 		public static int graphicsDeviceID => 0;
 		public static string graphicsDeviceType => "Null";
 		public static string graphicsDeviceVendor => "";
-
-		static string CpuInfo(string key)
-		{
-			try
-			{
-				return System.IO.File.ReadLines("/proc/cpuinfo").Where(l => l.StartsWith(key))
-					.Select(l => l.Substring(l.IndexOf(':') + 1).Trim()).FirstOrDefault();
-			}
-			catch (Exception) { return null; }
-		}
 	}
 
-	/// <summary>Through Newtonsoft.Json, with the engine's rule: the public and [SerializeField]
-	/// fields only.</summary>
+	/// <summary>Hands on to Newtonsoft.Json (which, unlike the engine, also writes properties and
+	/// dictionaries).</summary>
 	public static class JsonUtility
 	{
-		class FieldsOnly : DefaultContractResolver
-		{
-			protected override List<MemberInfo> GetSerializableMembers(Type type) =>
-				type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-					.Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))).Cast<MemberInfo>().ToList();
-			protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
-			{
-				var p = base.CreateProperty(member, memberSerialization);
-				p.Readable = p.Writable = true;
-				return p;
-			}
-			protected override JsonContract CreateContract(Type type) =>
-				typeof(System.Collections.IDictionary).IsAssignableFrom(type) ? CreateObjectContract(type) : base.CreateContract(type);
-		}
-
-		static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
-
-		public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, settings);
+		public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj);
 	}
 
 	/// <summary>Android's Java bridge: does nothing off Android.</summary>
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		public AndroidJavaObject(string className) { }
 		public T GetStatic<T>(string fieldName) => Nothing<T>();
 		public T Call<T>(string methodName, params object[] args) => Nothing<T>();
 		public void CallStatic(string methodName, params object[] args) { }
@@ -178,11 +145,6 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Assertions
 {
-	public static class Assert
-	{
-		public static void IsTrue(bool condition, string message = null)
-		{
-			if (!condition) Debug.LogError("Assertion failed" + (message == null ? "" : ": " + message));
-		}
-	}
+	/// <summary>Nothing is asserted by the scripts; the class keeps the namespace they use.</summary>
+	public static class Assert { }
 }

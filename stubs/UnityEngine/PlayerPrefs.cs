@@ -27,8 +27,7 @@ namespace UnityEngine
 			{
 				if (System.IO.File.Exists(file))
 					foreach (var p in JObject.Parse(System.IO.File.ReadAllText(file)).Properties())
-						values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)p.Value.Value<int>()
-							: p.Value.Type == JTokenType.Float ? p.Value.Value<float>() : (object)p.Value.ToString();
+						values[p.Name] = p.Value.Type == JTokenType.Integer ? (object)p.Value.Value<int>() : p.Value.ToString();
 			}
 			catch (Exception e) { Debug.LogWarning("PlayerPrefs: cannot read " + file + ": " + e.Message); }
 			return values;
@@ -54,12 +53,8 @@ namespace UnityEngine
 		public static bool HasKey(string key) { lock (gate) return Values().ContainsKey(key); }
 		public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
 		public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-		public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
 		public static void SetString(string key, string value) => Set(key, value ?? "");
 		public static void SetInt(string key, int value) => Set(key, value);
-		public static void SetFloat(string key, float value) => Set(key, value);
-		public static void DeleteKey(string key) { lock (gate) if (Values().Remove(key)) Write(); }
 		public static void DeleteAll() { lock (gate) { Values().Clear(); Write(); } }
-		public static void Save() { lock (gate) { Values(); Write(); } }
 	}
 }

@@ -57,21 +57,19 @@ namespace UnityEngine
 			for (var t = newParent; t != null; t = t.parentTransform)
 				if (t == this) { Debug.LogError("Cannot make " + name + " a child of itself"); return; }
 			Vector3 p = position; Quaternion r = rotation; Vector3 s = lossyScale;
-			Engine.Reparent(this, newParent, () =>
+			parentTransform?.children.Remove(this);
+			parentTransform = newParent;
+			newParent?.children.Add(this);
+			if (worldPositionStays)
 			{
-				parentTransform?.children.Remove(this);
-				parentTransform = newParent;
-				newParent?.children.Add(this);
-				if (!worldPositionStays) return;
 				position = p;
 				rotation = r;
 				Vector3 ps = newParent == null ? Vector3.one : newParent.lossyScale;
 				localScale = new Vector3(ps.x == 0 ? s.x : s.x / ps.x, ps.y == 0 ? s.y : s.y / ps.y, ps.z == 0 ? s.z : s.z / ps.z);
-			});
+			}
+			Engine.Reparent(this);
 		}
 
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 	}
 

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 		public void Invoke(T0 arg0) { foreach (var call in listeners.ToArray()) call(arg0); }
 	}
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
 		public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
-		public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
 		public void Invoke(T0 arg0, T1 arg1) { foreach (var call in listeners.ToArray()) call(arg0, arg1); }
 	}
 }
@@ -44,15 +42,13 @@ namespace UnityEngine.UI
 	public class Selectable : Behaviour
 	{
 		public bool interactable = true;
-		/// <summary>True once Select was called (there is no focus to move).</summary>
-		public bool selected;
-		public void Select() => selected = true;
+		/// <summary>There is no focus to move.</summary>
+		public void Select() { }
 	}
 
 	public class Image : Behaviour
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	public class Slider : Selectable
