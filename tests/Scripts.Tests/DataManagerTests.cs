@@ -42,7 +42,7 @@ namespace Scripts.Tests.Rules
 		}
 
 		/// <summary>JSON read back with dates left as text.</summary>
-		static JObject Parse(string json)
+		internal static JObject Parse(string json)
 		{
 			using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None })
 				return JObject.Load(reader);

@@ -179,11 +179,6 @@ namespace Scripts.Tests
 			}
 		}
 
-		static JObject Raw(string json)
-		{
-			return JObject.Load(new Newtonsoft.Json.JsonTextReader(new StringReader(json)) { DateParseHandling = Newtonsoft.Json.DateParseHandling.None });
-		}
-
 		static string Execute(string line)
 		{
 			var output = new StringWriter();
@@ -248,8 +243,8 @@ namespace Scripts.Tests
 			{
 				scene.RunUntil(() => server.Results().Length == 1 && !Save.UnsentExist());
 				// Texts such as dates arrive as the data manager wrote them.
-				var delivered = Raw(File.ReadAllText(server.Results()[0]));
-				Assert.True(JToken.DeepEquals(Raw(unsent)["submission"], delivered));
+				var delivered = Rules.DataManagerTests.Parse(File.ReadAllText(server.Results()[0]));
+				Assert.True(JToken.DeepEquals(Rules.DataManagerTests.Parse(unsent)["submission"], delivered));
 				Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d\.\d{3}Z$", (string)delivered["createdAt"]);
 			}
 		}
