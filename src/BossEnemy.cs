@@ -24,10 +24,9 @@ public class BossEnemy : Enemy
 	
 	protected override void Die()
 	{
-		// The game is set to Over after base.Die has scored the boss, so the high score counts it;
-		// thinking enemies then go idle.
-		base.Die();
-
+		// The game is set to Over before base.Die, so thinking enemies go idle.
 		Game.Instance.State = Game.States.Over;
+
+		base.Die();
 	}
 }

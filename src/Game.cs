@@ -24,7 +24,7 @@ public class Game : MonoBehaviour
 		{
 			bool over = value == States.Over && state != States.Over;
 			state = value;
-			if (over) GameOver();
+			if (over) Invoke("GameOver", 0);
 		}
 	}
 

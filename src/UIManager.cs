@@ -60,6 +60,14 @@ public class UIManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The frame rate toggle's handler; FramesPerSecondToggleManager sets the toggle from it.
+	/// </summary>
+	public void ClickedFPSToggle(bool show)
+	{
+		showFPS = show;
+	}
+
 	public List<Sprite> GetNBackIcons(NBackProtocolConfig.SymbolTypes symbolType)
 	{
 		switch (symbolType)
@@ -150,7 +158,6 @@ public class UIManager : MonoBehaviour
 			Save.signedIn = true;
 			Save.authCode = authCode;
 			signInManager.InitSignInPanel();
-			signInManager.UpdateSignInButtonText();
 			signInManager.signInError.text = string.Empty;
 			return;
 		}

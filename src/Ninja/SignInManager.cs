@@ -42,6 +42,7 @@ namespace Ninja
             signInPass.text = password;
             signOutStatusText.text = "Signed in as " + name;
             initialized = true;
+            UpdateSignInButtonText();
         }
 
         public void UpdateSignInButtonText()

@@ -101,7 +101,7 @@ namespace Host
 			foreach (Component component in gameObject.GetComponents<Component>())
 			{
 				Type type = component.GetType();
-				if (component is UnityEngine.UI.Selectable && name != "interactable") Usable((UnityEngine.UI.Selectable)component);
+				if (component is UnityEngine.UI.Selectable) Usable((UnityEngine.UI.Selectable)component);
 				FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
 				PropertyInfo property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
 				MethodInfo addListener = field == null ? null : field.FieldType.GetMethod("AddListener");

@@ -106,10 +106,11 @@ namespace Host
 		static Beam Beam(string name, Transform parent)
 		{
 			var beam = Make(name, parent).AddComponent<Beam>();
-			var body = Make(name + "Body", null, Vector3.zero, false);
+			// The prefab parts are active, as prefab assets are; their holder keeps them out of the scene.
+			var prefabs = Make(name + "Prefabs", null, Vector3.zero, false).transform;
+			var body = Make(name + "Body", prefabs);
 			body.AddComponent<LineRenderer>();
-			var start = Make(name + "Start", null, Vector3.zero, false);
-			beam.prefab = new Beam.BeamParts { start = start, body = body, end = Make(name + "End", null, Vector3.zero, false) };
+			beam.prefab = new Beam.BeamParts { start = Make(name + "Start", prefabs), body = body, end = Make(name + "End", prefabs) };
 			return beam;
 		}
 
@@ -320,9 +321,11 @@ namespace Host
 			slider.value = 4;
 			slider.onValueChanged.AddListener(sizes.UpdateSetSize);
 
-			var fpsText = Text("FpsText", settings.transform, string.Empty);
-			fpsText.gameObject.SetActive(UIManager.showFPS);
-			var fps = Toggle("FpsToggle", settings.transform, on => { UIManager.showFPS = on; fpsText.gameObject.SetActive(on); });
+			// The counter stays on screen during play; the toggle shows and hides it.
+			var fpsText = Text("FpsText", ui.transform, string.Empty);
+			fpsText.gameObject.SetActive(false);
+			var fps = Toggle("FpsToggle", settings.transform, ui.ClickedFPSToggle);
+			fps.onValueChanged.AddListener(fpsText.gameObject.SetActive);
 			var fpsManager = fps.gameObject.AddComponent<FramesPerSecondToggleManager>();
 			fpsManager.textObject = fpsText;
 

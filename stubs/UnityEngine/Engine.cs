@@ -236,14 +236,14 @@ namespace UnityEngine
 			return c;
 		}
 
-		/// <summary>Like a UI button's call: reaches every behaviour of the object that has the
-		/// method, enabled or not, active or not; a string argument is converted to the parameter type.</summary>
+		/// <summary>Like a UI button's call: reaches every behaviour of an active object that has the
+		/// method, enabled or not; a string argument is converted to the parameter type.</summary>
 		internal static void SendMessage(GameObject g, string name, object value, bool hasValue)
 		{
 			bool received = false;
 			foreach (var c in g.components.ToArray())
 			{
-				if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
+				if (!(c is MonoBehaviour mb) || mb.destroyed || !g.activeInHierarchy) continue;
 				MethodInfo best = null;
 				for (var t = c.GetType(); best == null && t != null && t.Assembly != engineAssembly; t = t.BaseType)
 				{

@@ -16,7 +16,7 @@ namespace Scripts.Tests
 		static GameObject Spawned(string prefix) => Engine.Objects.Last(o => o.name.StartsWith(prefix + "(Clone)"));
 
 		[Fact]
-		public void FpsToggle_ShowsFramesPerSecondInFpsText_HidesIt_AndIsRememberedForTheNextScene()
+		public void FpsToggle_ShowsFramesPerSecondInFpsText_HidesIt_ShownWhilePlaying_AndIsRememberedForTheNextScene()
 		{
 			try
 			{
@@ -32,7 +32,8 @@ namespace Scripts.Tests
 
 					Sessions.Do(scene, "set FpsToggle isOn false", "wait 0.1");
 					Assert.False(text.gameObject.activeInHierarchy);
-					Sessions.Do(scene, "set FpsToggle isOn true");
+					Sessions.Do(scene, "set FpsToggle isOn true", "call Game Play");
+					Assert.True(text.gameObject.activeInHierarchy);
 					Assert.Empty(scene.Logged("Error"));
 				}
 				// FramesPerSecondToggleManager sets the toggle from UIManager.showFPS at its Start.

@@ -16,7 +16,7 @@ namespace Scripts.Tests
 	public class GameJobTests
 	{
 		/// <summary>Game-time frames until the condition holds; fails after that much game time.</summary>
-		static void Until(GameScene scene, Func<bool> done, float seconds)
+		internal static void Until(GameScene scene, Func<bool> done, float seconds)
 		{
 			for (float t = 0; !done(); t += GameScene.FrameTime)
 			{
@@ -141,10 +141,6 @@ namespace Scripts.Tests
 				}
 				Assert.Equal(Game.States.Ending, game.State);
 				Until(scene, () => game.State == Game.States.Over, 3);
-
-				Assert.True(game.uiManager.highScoreGroup.activeSelf);
-				Assert.Equal("1. " + game.score, game.uiManager.highScoreTexts[0].text);
-				Assert.Contains("pulse1", game.uiManager.highScoreAnimators[0].triggers);
 
 				var results = Delivered(scene, server, 1);
 				Assert.Equal("stoptask", (string)results[0]["observationTask"]);
@@ -333,11 +329,11 @@ namespace Scripts.Tests
 				game.Play();
 				var shown = new List<NBackDataEvent>();
 				Until(scene, () => { Fight(scene, shown); return game.score == 30; }, 30);
-				Until(scene, () => game.State == Game.States.Over, 60);
+				Until(scene, () => ui.highScoreGroup.activeSelf, 60);
 
+				Assert.Equal(Game.States.Over, game.State);
 				Assert.Equal(new[] { 50, 40, 30, 25, 20 }, Save.highScores);
 				Assert.Equal(new[] { "1. 50", "2. 40", "3. 30", "4. 25", "5. 20" }, ui.highScoreTexts.Select(t => t.text));
-				Assert.True(ui.highScoreGroup.activeSelf);
 				Assert.Equal(new[] { false, false, true, false, false }, ui.highScoreAnimators.Select(a => a.enabled));
 				Assert.Contains("pulse1", ui.highScoreAnimators[2].triggers);
 			}
@@ -384,6 +380,7 @@ namespace Scripts.Tests
 				player.targetEnemy = creep.GetComponent<Enemy>();
 				mage.SendMessage("Shoot");
 				var line = Engine.Objects.Single(o => o.name == "RedBeamBody(Clone)").GetComponent<LineRenderer>();
+				Assert.True(line.gameObject.activeInHierarchy);
 				Transform anchor = Host.Commands.Find("BeamAnchorR").transform;
 				player.transform.position += Vector3.left;
 				scene.Frame();

@@ -80,7 +80,7 @@ namespace Scripts.Tests
 	public class ServiceJobTests
 	{
 		[Fact]
-		public void SignIn_AWrongPasswordIsRefused_TheRightOneSignsIn_SavedOnesSignInAgainAtStart_SignOut()
+		public void SignIn_AWrongPasswordIsRefused_TheRightOneSignsIn_SignOut_SavedOnesSignInAgainAtStart_NotWhilePlaying()
 		{
 			using (var server = new LocalServer())
 			{
@@ -88,6 +88,7 @@ namespace Scripts.Tests
 				using (var scene = new GameScene())
 				{
 					var error = scene.Find<TextMeshProUGUI>("SignInError");
+					var button = scene.Find<TextMeshProUGUI>("SignInButtonText");
 					Sessions.Do(scene, "set DevelopmentToggle isOn true", "type SignInName " + LocalServer.Alias,
 						"type SignInPassword wrong", "call SignIn ClickedSignIn");
 					scene.RunUntil(() => error.text != "");
@@ -100,17 +101,24 @@ namespace Scripts.Tests
 					Assert.False(Sessions.Shown("SignInLayout"));
 					Assert.True(Sessions.Shown("SignOutLayout"));
 					Assert.Equal("Signed in as " + LocalServer.Alias, scene.Find<TextMeshProUGUI>("SignOutStatus").text);
+					Assert.Equal("Sign Out", button.text);
 					saved = Sessions.KeepPrefs();
-				}
-				using (var scene = new GameScene(saved))
-				{
-					scene.RunUntil(() => scene.Logged("Log").Any(l => l.StartsWith("LoginServer:") && l.Contains("answered 200")));
-					Assert.True(Save.signedIn);
+
 					Sessions.Do(scene, "call SignIn ClickedSignOut");
 					Assert.False(Save.signedIn);
 					Assert.Equal(-1, Save.authCode);
 					Assert.True(Sessions.Shown("SignInLayout"));
 					Assert.False(Sessions.Shown("SignOutLayout"));
+					Assert.Equal("Sign In", button.text);
+				}
+				using (var scene = new GameScene(saved))
+				{
+					Assert.Equal("Sign Out", scene.Find<TextMeshProUGUI>("SignInButtonText").text);
+					scene.RunUntil(() => scene.Logged("Log").Any(l => l.StartsWith("LoginServer:") && l.Contains("answered 200")));
+					Assert.True(Save.signedIn);
+					// The sign-in panel is on the start menu, hidden while playing.
+					Sessions.Do(scene, "call Game Play", "call SignIn ClickedSignOut");
+					Assert.True(Save.signedIn);
 				}
 			}
 		}
@@ -156,7 +164,7 @@ namespace Scripts.Tests
 			{
 				var error = scene.Find<TextMeshProUGUI>("UnlockError");
 				Assert.False(Sessions.Shown("AssessmentsLayout"));
-				Assert.Contains("not interactable", Execute("set UnlockToggle isOn true"));
+				Assert.Contains("not interactable", Execute("set UnlockToggle interactable true"));
 				Sessions.Do(scene, "call AssessmentUnlock ToggleClicked");
 				Assert.True(Sessions.Shown("UnlockPasswordLayout"));
 				Sessions.Do(scene, "type UnlockPassword unlock");
@@ -214,23 +222,26 @@ namespace Scripts.Tests
 		}
 
 		[Fact]
-		public void OfflineResults_AFailedSendIsSavedAsUnsent_AndTheNextStartSendsThemWithTheirCredentials_ThenDeletesThem()
+		public void OfflineResults_FailedSendsAreSavedAsUnsent_AndTheNextStartSendsThemWithTheirCredentials_ThenDeletesThem()
 		{
-			string unsent;
+			string[] unsent;
 			var first = new LocalServer();
 			using (var scene = new GameScene(Sessions.SignedIn))
 			{
-				// Signed in at start, then the server goes away.
+				// Signed in at start, then the server goes away; a mixed brawl's two sends fail in one frame.
 				using (first) scene.RunUntil(() => Save.authCode >= 0);
-				Sessions.Short(scene.game.NBack.config, trials: 3, targets: 1, blocks: 1);
-				Sessions.Do(scene, "set Game Mode NBackAssessment", "call Game Play");
-				scene.RunUntil(() => Save.UnsentExist(), 5);
-				unsent = Directory.GetFiles(Save.unsentPath).Single();
-				var account = JObject.Parse(File.ReadAllText(unsent))["submissionAccount"];
-				Assert.Equal(LocalServer.Alias, (string)account["alias"]);
-				Assert.Equal(WebTools.devServer, (string)account["serverAddress"]);
-				Assert.Equal(Save.authCode, (int)account["authCode"]);
-				unsent = File.ReadAllText(unsent);
+				Sessions.Do(scene, "set Game BrawlMode Mixed", "call Game Play");
+				scene.game.player.hitpoints = 1;
+				GameJobTests.Until(scene, () => scene.game.State == Game.States.Over, 60);
+				scene.RunUntil(() => Save.UnsentExist() && Directory.GetFiles(Save.unsentPath).Length == 2, 5);
+				unsent = Directory.GetFiles(Save.unsentPath).Select(File.ReadAllText).ToArray();
+				foreach (string file in unsent)
+				{
+					var account = JObject.Parse(file)["submissionAccount"];
+					Assert.Equal(LocalServer.Alias, (string)account["alias"]);
+					Assert.Equal(WebTools.devServer, (string)account["serverAddress"]);
+					Assert.Equal(Save.authCode, (int)account["authCode"]);
+				}
 			}
 			// Nobody is signed in now; the server choice is kept.
 			using (var server = new LocalServer())
@@ -238,14 +249,16 @@ namespace Scripts.Tests
 				{
 					Save.serverAddress = WebTools.devServer;
 					Directory.CreateDirectory(Save.unsentPath);
-					File.WriteAllText(Path.Combine(Save.unsentPath, "earlier.txt"), unsent);
+					for (int i = 0; i < unsent.Length; i++) File.WriteAllText(Path.Combine(Save.unsentPath, "earlier " + i + ".txt"), unsent[i]);
 				}))
 			{
-				scene.RunUntil(() => server.Results().Length == 1 && !Save.UnsentExist());
+				scene.RunUntil(() => server.Results().Length == 2 && !Save.UnsentExist());
 				// Texts such as dates arrive as the data manager wrote them.
-				var delivered = Rules.DataManagerTests.Parse(File.ReadAllText(server.Results()[0]));
-				Assert.True(JToken.DeepEquals(Rules.DataManagerTests.Parse(unsent)["submission"], delivered));
-				Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d\.\d{3}Z$", (string)delivered["createdAt"]);
+				var delivered = server.Results().Select(f => Rules.DataManagerTests.Parse(File.ReadAllText(f))).OrderBy(r => (string)r["observationTask"]).ToList();
+				var submissions = unsent.Select(u => Rules.DataManagerTests.Parse(u)["submission"]).OrderBy(r => (string)r["observationTask"]).ToList();
+				Assert.Equal(new[] { "1-back", "stoptask" }, delivered.Select(r => (string)r["observationTask"]));
+				Assert.Equal<JToken>(submissions, delivered, JToken.EqualityComparer);
+				Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\d\.\d{3}Z$", (string)delivered[0]["createdAt"]);
 			}
 		}
 
