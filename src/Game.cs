@@ -30,7 +30,6 @@ public class Game : MonoBehaviour
 
 	public Player player;
 	public UIManager uiManager;
-	public SignInManager signInManager;
 	public EnemyWaveSpawner waveSpawner;
 	public GameObject nBackBoss;
 	public GameObject stopTaskBoss;
@@ -57,7 +56,7 @@ public class Game : MonoBehaviour
 		Save.StartConfigFile();
 		Save.TryUploadUnsent();
 
-		if (Save.signedIn) signInManager.SignIn();
+		if (Save.signedIn) uiManager.signInManager.SignIn();
 	}
 
 	/// <summary>

@@ -44,9 +44,6 @@ public class WebTools : MonoBehaviour
 	private const string authCodeField	= "authCode";
 	private const string jsonField		= "json";
 
-	// Seconds before a request without an answer is given up.
-	private const int timeoutSeconds = 10;
-
 	/// <summary>
 	/// Who sends, and to which server: kept beside each unsent result so it is sent later the way
 	/// it would have been sent then.
@@ -63,12 +60,6 @@ public class WebTools : MonoBehaviour
 
 
 	#region WebTools:instance
-
-	// WebTools:Awake() a WebTools already placed in the scene is the one reused
-	void Awake()
-	{
-		if( instance == null ) instance = this;
-	}
 
 	// WebTools:Instantiate() creates the "WebTools" object on first use, then reuses it
 	public static WebTools Instantiate()
@@ -90,8 +81,8 @@ public class WebTools : MonoBehaviour
 	public void LoginServer( string alias, string password, Action<UnityWebRequest> callback = null )
 	{
 		WWWForm form = new WWWForm();
-		form.AddField( aliasField, alias ?? string.Empty );
-		form.AddField( passwordField, password ?? string.Empty );
+		form.AddField( aliasField, alias );
+		form.AddField( passwordField, password );
 
 		UnityWebRequest request = UnityWebRequest.Post( Url( Save.serverAddress, loginRoute ), form );
 		StartCoroutine( Send( request, "LoginServer", callback ) );
@@ -116,13 +107,11 @@ public class WebTools : MonoBehaviour
 				serverAddress	= Save.serverAddress,
 			};
 		}
-		if( string.IsNullOrEmpty( credentials.serverAddress ) )
-			credentials.serverAddress = Save.serverAddress;
 
 		WWWForm form = new WWWForm();
-		form.AddField( aliasField, credentials.alias ?? string.Empty );
+		form.AddField( aliasField, credentials.alias );
 		form.AddField( authCodeField, credentials.authCode.ToString() );
-		form.AddField( jsonField, json ?? string.Empty );
+		form.AddField( jsonField, json );
 
 		UnityWebRequest request = UnityWebRequest.Post( Url( credentials.serverAddress, resultsRoute ), form );
 		StartCoroutine( Send( request, "SendResults", finished =>
@@ -145,7 +134,6 @@ public class WebTools : MonoBehaviour
 	{
 		using( request )
 		{
-			request.timeout = timeoutSeconds;
 			yield return request.SendWebRequest();
 
 			if( Succeeded( request ) )
@@ -164,12 +152,7 @@ public class WebTools : MonoBehaviour
 	// WebTools:LogError()
 	public static void LogError( UnityWebRequest request, string message )
 	{
-		if( request == null )
-		{
-			Debug.LogError( "WebTools: no request. " + message );
-			return;
-		}
-		string answer = request.downloadHandler != null ? request.downloadHandler.text : null;
+		string answer = request.downloadHandler.text;
 		Debug.LogErrorFormat( "WebTools: {0}{1} failed: {2} {3}{4}\n",
 			string.IsNullOrEmpty( message ) ? string.Empty : message + " ",
 			request.url,
@@ -204,7 +187,7 @@ public class WebTools : MonoBehaviour
 
 	private static string Url( string serverAddress, string route )
 	{
-		return ( serverAddress ?? string.Empty ).TrimEnd( '/' ) + route;
+		return serverAddress.TrimEnd( '/' ) + route;
 	}
 
 	#endregion WebTools:helpers

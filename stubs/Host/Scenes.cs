@@ -48,7 +48,6 @@ namespace Host
 
 			var ui = UI(player);
 			game.uiManager = ui;
-			game.signInManager = ui.signInManager;
 			game.instructions = Find<InstructionsManager>("Instructions");
 
 			var prefabs = new[] { Roller(), Orb(), Emok(), Creep() };

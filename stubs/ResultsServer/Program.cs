@@ -1,5 +1,6 @@
 // STAND-IN for the game's results and sign-in server, for development and tests only.
-// It listens on http://localhost:PORT/ (this machine only) and answers the routes WebTools uses:
+// It listens on http://localhost:5080/, the game's Development server (this machine only), and
+// answers the routes WebTools uses:
 //   POST /login    form alias, password        -> 200 with the auth code as plain text (a number >= 0);
 //                                                 unknown alias or wrong password -> 401
 //   GET  /ping                                 -> 200 "pong"
@@ -9,7 +10,7 @@
 // Forms are application/x-www-form-urlencoded, as the engine stand-in's WWWForm sends them.
 // Accounts come from the command line; an account's auth code is derived from its alias and
 // password, so it stays valid across restarts of the stand-in.
-// Usage: dotnet run --project stubs/ResultsServer -- [--port 5080] [--results DIR] alias:password ...
+// Usage: dotnet run --project stubs/ResultsServer -- [--results DIR] alias:password ...
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -160,13 +161,11 @@ public class ResultsServer
 
 	public static int Main(string[] args)
 	{
-		int port = DefaultPort;
 		string results = "results";
 		var accounts = new Dictionary<string, string>();
 		for (int i = 0; i < args.Length; i++)
 		{
-			if (args[i] == "--port" && i + 1 < args.Length && int.TryParse(args[i + 1], out port)) i++;
-			else if (args[i] == "--results" && i + 1 < args.Length) results = args[++i];
+			if (args[i] == "--results" && i + 1 < args.Length) results = args[++i];
 			else if (!args[i].StartsWith("--") && args[i].IndexOf(':') > 0)
 			{
 				string[] account = args[i].Split(':', 2);
@@ -174,12 +173,12 @@ public class ResultsServer
 			}
 			else
 			{
-				Console.Error.WriteLine("Usage: ResultsServer [--port N] [--results DIR] alias:password ...");
+				Console.Error.WriteLine("Usage: ResultsServer [--results DIR] alias:password ...");
 				return 2;
 			}
 		}
 
-		var server = new ResultsServer(port, results, accounts);
+		var server = new ResultsServer(DefaultPort, results, accounts);
 		server.Start();
 		Console.WriteLine("Results server stand-in listening on {0} (localhost only), results in {1}, accounts: {2}",
 			server.Prefix, server.ResultsFolder, accounts.Count == 0 ? "none" : string.Join(", ", accounts.Keys));

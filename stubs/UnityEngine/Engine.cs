@@ -413,7 +413,6 @@ namespace UnityEngine
 				g.transform.localPosition = source.transform.localPosition;
 				g.transform.localRotation = source.transform.localRotation;
 			}
-			g.transform.localScale = source.transform.localScale;
 			foreach (var c in source.components)
 			{
 				if (c is Transform) continue;
@@ -518,14 +517,7 @@ namespace UnityEngine
 		public static int frameCount { get; internal set; }
 	}
 
-	public enum KeyCode
-	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-		KeypadEnter = 271, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-	}
+	public enum KeyCode { UpArrow = 273, DownArrow, RightArrow, LeftArrow }
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 

@@ -45,8 +45,6 @@ namespace UnityEngine.Networking
 			new UnityWebRequest(uri, HttpMethod.Post, new List<KeyValuePair<string, string>>(formData?.fields ?? new List<KeyValuePair<string, string>>()));
 
 		public string url { get; }
-		/// <summary>Seconds before giving up; 0 waits for ever.</summary>
-		public int timeout { get; set; }
 		/// <summary>The HTTP status; 0 while running or when no answer came.</summary>
 		public long responseCode { get; private set; }
 		public DownloadHandler downloadHandler { get; } = new DownloadHandler();
@@ -64,34 +62,24 @@ namespace UnityEngine.Networking
 
 		async Task Exchange()
 		{
-			using var cancel = timeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(timeout)) : new CancellationTokenSource();
 			try
 			{
 				using var message = new HttpRequestMessage(verb, url);
 				if (form != null) message.Content = new FormUrlEncodedContent(form);
-				using var response = await client.SendAsync(message, cancel.Token).ConfigureAwait(false);
-				downloadHandler.text = await response.Content.ReadAsStringAsync(cancel.Token).ConfigureAwait(false);
+				using var response = await client.SendAsync(message).ConfigureAwait(false);
+				downloadHandler.text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				responseCode = (long)response.StatusCode;
 				if (!response.IsSuccessStatusCode) error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
 			}
-			catch (OperationCanceledException) when (cancel.IsCancellationRequested)
-			{
-				Fail("Request timeout");
-			}
 			catch (Exception e)
 			{
-				Fail(e is HttpRequestException h && h.InnerException != null ? h.Message + " " + h.InnerException.Message : e.Message);
+				responseCode = 0;
+				error = e is HttpRequestException h && h.InnerException != null ? h.Message + " " + h.InnerException.Message : e.Message;
 			}
 			finally
 			{
 				operation.isDone = true;
 			}
-		}
-
-		void Fail(string message)
-		{
-			responseCode = 0;
-			error = message;
 		}
 
 		public void Dispose() { }

@@ -105,7 +105,7 @@ namespace UnityEngine
 
 		public GameObject gameObject => owner;
 		public Transform transform => owner?.transform;
-		public override string name { get => owner?.name; set { if (owner != null) owner.name = value; } }
+		public override string name => owner?.name;
 
 		public T GetComponent<T>() => owner.GetComponent<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);

@@ -3,7 +3,6 @@
 // nothing here.
 using System;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 
@@ -60,18 +59,11 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		/// <summary>Resources/&lt;path&gt;.txt (or any extension) beside the program, as a TextAsset;
-		/// null when there is none.</summary>
+		/// <summary>Resources/&lt;path&gt;.txt beside the program, as a TextAsset; null when there is none.</summary>
 		public static Object Load(string path)
 		{
-			string folder = Path.Combine(AppContext.BaseDirectory, "Resources");
-			string dir = Path.GetDirectoryName(Path.Combine(folder, path));
-			if (!Directory.Exists(dir)) return null;
-			string name = Path.GetFileName(path);
-			string file = Path.Combine(dir, name + ".txt");
-			if (!System.IO.File.Exists(file))
-				file = Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
-			return file == null ? null : new TextAsset(System.IO.File.ReadAllText(file)) { name = name };
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+			return System.IO.File.Exists(file) ? new TextAsset(System.IO.File.ReadAllText(file)) { name = Path.GetFileName(path) } : null;
 		}
 	}
 

@@ -12,12 +12,9 @@ namespace UnityEngine
 
 		public Vector3 localPosition { get; set; }
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
-		public Vector3 localScale { get; set; } = Vector3.one;
 
 		public Transform parent { get => parentTransform; set => SetParent(value, true); }
 		public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
-
-		Vector3 lossyScale => parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
 		public Vector3 position
 		{
@@ -33,13 +30,9 @@ namespace UnityEngine
 
 		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-		internal Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
+		internal Vector3 TransformPoint(Vector3 p) => position + rotation * p;
 
-		internal Vector3 InverseTransformPoint(Vector3 p)
-		{
-			Vector3 local = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
-			return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
-		}
+		internal Vector3 InverseTransformPoint(Vector3 p) => Quaternion.Inverse(rotation) * (p - position);
 
 		/// <summary>Moves along the object's own axes, as the engine does by default.</summary>
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : rotation * translation;
@@ -56,7 +49,7 @@ namespace UnityEngine
 		{
 			for (var t = newParent; t != null; t = t.parentTransform)
 				if (t == this) { Debug.LogError("Cannot make " + name + " a child of itself"); return; }
-			Vector3 p = position; Quaternion r = rotation; Vector3 s = lossyScale;
+			Vector3 p = position; Quaternion r = rotation;
 			parentTransform?.children.Remove(this);
 			parentTransform = newParent;
 			newParent?.children.Add(this);
@@ -64,8 +57,6 @@ namespace UnityEngine
 			{
 				position = p;
 				rotation = r;
-				Vector3 ps = newParent == null ? Vector3.one : newParent.lossyScale;
-				localScale = new Vector3(ps.x == 0 ? s.x : s.x / ps.x, ps.y == 0 ? s.y : s.y / ps.y, ps.z == 0 ? s.z : s.z / ps.z);
 			}
 			Engine.Reparent(this);
 		}

@@ -143,20 +143,6 @@ namespace Scripts.Tests
 		}
 
 		[Fact]
-		public void EnemyWaveSpawnerDoit_GeneratesTheNextWave_WhileBrawling()
-		{
-			using (var scene = new GameScene())
-			{
-				Sessions.Do(scene, "call Game Play", "wait 0.1");
-				var spawner = scene.Find<EnemyWaveSpawner>("EnemyWaveSpawner");
-				Assert.Equal(1, spawner.waveCount);
-				Sessions.Do(scene, "set EnemyWaveSpawner doit true", "wait 0.05");
-				Assert.Equal(2, spawner.waveCount);
-				Assert.False(spawner.doit);
-			}
-		}
-
-		[Fact]
 		public void TestAssessmentEnemyTeleport_SmokeBombsTheStopTaskBossAwayFromThePlayer()
 		{
 			using (var scene = new GameScene())

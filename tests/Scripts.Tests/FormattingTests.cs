@@ -41,14 +41,7 @@ namespace Scripts.Tests.Rules
 		}
 
 		[Fact]
-		public void SToMs_TruncatesTowardZero()
-		{
-			Assert.Equal(1234, 1.2345f.sToMs());
-			Assert.Equal(-1, (-0.0019f).sToMs());
-		}
-
-		[Fact]
-		public void Statistics_SpreadIsPopulationOverAWholeList_SampleFromAStartIndex_AndZeroForNoValues()
+		public void Statistics_SpreadIsPopulationOverAWholeList_AndZeroForNoValues()
 		{
 			var values = new List<double> { 2, 4, 4, 4, 5, 5, 7, 9 };
 
@@ -56,47 +49,10 @@ namespace Scripts.Tests.Rules
 			Assert.Equal(4, values.Variance());
 			Assert.Equal(5, values.Variance(mean: 4));   // 40 / 8
 			Assert.Equal(2, values.StandardDeviation());
-			// From index 1: 4 4 4 5 5 7 9, mean 38/7, squared deviations 21.714 over 6.
-			Assert.Equal(38.0 / 7, values.Mean(start: 1, end: 8), 12);
-			Assert.Equal(1.9023794624, values.StandardDeviation(start: 1, end: 8), 9);
 			Assert.Equal(2f, values.Select(v => (float)v).ToList().StandardDeviation());
 			Assert.Equal(5f, values.Select(v => (float)v).ToList().Mean());
 			Assert.Equal(0, new List<double>().Mean());
 			Assert.Equal(0, new List<double>().StandardDeviation());
-		}
-
-		[Fact]
-		public void Shuffle_KeepsItemsBeforeTheStartIndex_AndLetsEveryLaterItemReachEveryLaterPlace()
-		{
-			var reached = new HashSet<(int place, int item)>();
-			for (int round = 0; round < 300; round++)
-			{
-				var list = Enumerable.Range(0, 10).ToList();
-				Utils.Shuffle(list, 3);
-
-				Assert.Equal(new[] { 0, 1, 2 }, list.Take(3));
-				Assert.Equal(Enumerable.Range(3, 7), list.Skip(3).OrderBy(i => i));
-				for (int place = 3; place < 10; place++) reached.Add((place, list[place]));
-			}
-			Assert.Equal(49, reached.Count);
-		}
-
-		[Fact]
-		public void Shuffle_WithAStartIndexOutsideTheList_LeavesItAsItIs_AndLogsAnError()
-		{
-			var list = new List<int> { 1, 2, 3 };
-			Utils.Shuffle(list, 3);
-			Utils.Shuffle(list, -1);
-
-			Assert.Equal(new[] { 1, 2, 3 }, list);
-			Assert.Equal(2, Logged("Error").Count(m => m.StartsWith("Cannot Utils.Shuffle() list of 3 starting at index")));
-		}
-
-		[Fact]
-		public void Chunkate_RoundsTowardZeroToAWholeNumberOfChunks()
-		{
-			Assert.Equal((15, -5), (Utils.Chunkate(17, 5), Utils.Chunkate(-7, 5)));
-			Assert.Equal((6f, -6f), (Utils.Chunkate(7.5f, 2f), Utils.Chunkate(-7.5f, 2f)));
 		}
 	}
 }

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -14,48 +11,11 @@ namespace Scripts.Tests
 	/// Save's rules: the high score list, the unsent results file, and ConfigFile's reading and
 	/// writing. Each test has its own data folder.
 	/// </summary>
-	public class SaveTests : IDisposable
+	public class SaveTests : TestFolder
 	{
-		readonly string dataPath = Path.Combine(Path.GetTempPath(), "ninja-save-tests-" + Guid.NewGuid().ToString("N"));
-		readonly List<string> logs = new List<string>();
-		readonly string previousDataPath = Environment.GetEnvironmentVariable("NINJA_DATA_PATH");
-		readonly Action<string, string> onLogged;
-
-		public SaveTests()
-		{
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-			Directory.CreateDirectory(dataPath);
-			Environment.SetEnvironmentVariable("NINJA_DATA_PATH", dataPath);
-			Engine.Reset();
-			PlayerPrefs.DeleteAll();
-			onLogged = (level, message) => { lock (logs) logs.Add(level + ": " + message); };
-			UnityEngine.Debug.Logged += onLogged;
-		}
-
-		public void Dispose()
-		{
-			UnityEngine.Debug.Logged -= onLogged;
-			Engine.Reset();
-			Environment.SetEnvironmentVariable("NINJA_DATA_PATH", previousDataPath);
-			try { Directory.Delete(dataPath, true); } catch (IOException) { }
-		}
-
-		bool Logged(string start) { lock (logs) return logs.Any(l => l.StartsWith(start)); }
-
-		static void RunUntil(Func<bool> done)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(watch.Elapsed.TotalSeconds < 10, "not there within 10 s");
-				Engine.RunRealTime(1 / 60f);
-			}
-		}
-
 		[Fact]
 		public void AchievedScore_KeepsTheBestFiveBestFirst_AndReturnsThePlaceTaken_TheLowerOfEqualOnes_OrMinusOneOffTheList()
 		{
-			Save.highScores = new List<int>();
 			Assert.Equal(0, Save.AchievedScore(10));
 			Assert.Equal(0, Save.AchievedScore(30));
 			Assert.Equal(1, Save.AchievedScore(20));
@@ -71,7 +31,6 @@ namespace Scripts.Tests
 		public void UnsentResults_KeepTheSubmissionWithTheAccountOfTheirTime_GoOnlyAfterAPing_AndOnlyDeliveredOnesAreDeleted()
 		{
 			const string submission = "{\"task\":\"1-back\",\"score\":120,\"rate\":0.25,\"rows\":[[1,\"a\"],[2,null]],\"summary\":{\"done\":true}}";
-			Save.unsentPath = Path.Combine(dataPath, "unsent");
 			Save.serverAddress = WebTools.devServer;
 			Save.alias = LocalServer.Alias;
 			Save.authCode = ResultsServer.AuthCode(LocalServer.Alias, LocalServer.Password);
@@ -93,14 +52,14 @@ namespace Scripts.Tests
 				// The ping goes to the chosen server, where nothing answers: nothing is sent.
 				Save.serverAddress = "http://localhost:1";
 				Save.TryUploadUnsent();
-				RunUntil(() => Logged("Error: WebTools: PingServer"));
+				RunUntil(() => Logged("Error").Any(l => l.StartsWith("WebTools: PingServer")));
 				Engine.RunRealTime(0.3f);
 				Assert.Empty(server.Results());
 				Assert.Equal(2, Directory.GetFiles(Save.unsentPath).Length);
 
 				Save.serverAddress = WebTools.devServer;
 				Save.TryUploadUnsent();
-				RunUntil(() => Directory.GetFiles(Save.unsentPath).Length == 1 && Logged("Error: WebTools: SendResults"));
+				RunUntil(() => Directory.GetFiles(Save.unsentPath).Length == 1 && Logged("Error").Any(l => l.StartsWith("WebTools: SendResults")));
 				Assert.True(JToken.DeepEquals(JObject.Parse(submission), JObject.Parse(File.ReadAllText(server.Results().Single()))));
 				Assert.StartsWith("stranger ", Path.GetFileName(Directory.GetFiles(Save.unsentPath).Single()));
 			}
@@ -109,7 +68,6 @@ namespace Scripts.Tests
 		[Fact]
 		public void ConfigFile_LowerCaseKeys_CommentsSkipped_SplitAtTheFirstEquals_LaterLinesWin_ReadsMerge_AndWritesReadBack()
 		{
-			ConfigFile.contents.Clear();
 			File.WriteAllText(Path.Combine(dataPath, "a.cfg"),
 				"// Server = not read\n   // Mode = nor this\n\n  Server = http://host/?a=b&c=d  \nMode = one\nMODE = two\nFlag\n");
 			ConfigFile.ReadFile("a.cfg", dataPath);

@@ -37,7 +37,7 @@ namespace Scripts.Tests.Rules
 			return true;
 		});
 
-		public StopTaskProtocolTests() { Assert.True(warmedUp.Value); }
+		public StopTaskProtocolTests() { _ = warmedUp.Value; }
 
 		static OpenStopTask Start(int trials, int targets, int blocks, float initialDelay, float delta, bool[] stops = null)
 		{

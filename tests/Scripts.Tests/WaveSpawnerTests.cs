@@ -27,9 +27,10 @@ namespace Scripts.Tests
 					Assert.Equal(waves.Count + 1, n);
 					waves.Add(spawner.wave.prefabs.Select(p => p.name).ToList());
 				};
-				while (waves.Count < count)
+				for (int frame = 0; waves.Count < count; frame++)
 				{
-					spawner.doit = true;
+					Assert.True(frame < 2 * count, "only " + waves.Count + " waves in " + frame + " frames");
+					Sessions.Do(scene, "set EnemyWaveSpawner doit true");
 					scene.Frame();
 				}
 				return waves;
