@@ -16,11 +16,11 @@ public static class Encryption
 
 		using( Aes aes = Create( key ) )
 		{
-			byte[] plain = Encoding.UTF8.GetBytes( value );
-			byte[] cipher = aes.EncryptCbc( plain, aes.IV );
-			byte[] message = new byte[ aes.IV.Length + cipher.Length ];
-			aes.IV.CopyTo( message, 0 );
-			cipher.CopyTo( message, aes.IV.Length );
+			byte[] iv = aes.IV;
+			byte[] cipher = aes.EncryptCbc( Encoding.UTF8.GetBytes( value ), iv );
+			byte[] message = new byte[ iv.Length + cipher.Length ];
+			iv.CopyTo( message, 0 );
+			cipher.CopyTo( message, iv.Length );
 			return Convert.ToBase64String( message );
 		}
 	}

@@ -271,8 +271,9 @@ public class Save
 		// The filename is built from the alias and a timestamp to the second; a second save in the
 		// same second gets a number added, so it keeps a file of its own.
 		string 			filename = Utils.GetLogFilename();
+		string 			baseName = Path.GetFileNameWithoutExtension( filename );
 		for( int i = 2; File.Exists( Path.Combine( unsentPath, filename ) ); i++ )
-			filename = Path.GetFileNameWithoutExtension( Utils.GetLogFilename() ) + " " + i + ".txt";
+			filename = baseName + " " + i + ".txt";
 
 		// json:JSON: to be unsent version to save to file
 		var json = new Dictionary<string,object>();

@@ -11,8 +11,6 @@ namespace Scripts.Tests
 	/// </summary>
 	public sealed class GameScene : TestFolder
 	{
-		public const float FrameTime = 1 / 60f;
-
 		public readonly Game game;
 
 		/// <param name="beforeStart">runs on the fresh data folder before the scene is built, e.g. to

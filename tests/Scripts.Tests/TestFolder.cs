@@ -14,6 +14,8 @@ namespace Scripts.Tests
 	/// </summary>
 	public abstract class TestFolder : IDisposable
 	{
+		public const float FrameTime = 1 / 60f;
+
 		public readonly string dataPath = Path.Combine(Path.GetTempPath(), "ninja-tests-" + Guid.NewGuid().ToString("N"));
 		readonly List<(string level, string message)> logs = new List<(string, string)>();
 		readonly string previousDataPath = Environment.GetEnvironmentVariable("NINJA_DATA_PATH");
@@ -52,7 +54,7 @@ namespace Scripts.Tests
 			while (!done())
 			{
 				Assert.True(watch.Elapsed.TotalSeconds < seconds, "not there within " + seconds + " s");
-				Engine.RunRealTime(1 / 60f);
+				Engine.RunRealTime(FrameTime);
 			}
 		}
 
