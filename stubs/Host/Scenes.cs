@@ -320,13 +320,14 @@ namespace Host
 			slider.value = 4;
 			slider.onValueChanged.AddListener(sizes.UpdateSetSize);
 
-			// The counter stays on screen during play; the toggle shows and hides it.
+			// The counter stays on screen during play, written by Framerate; the toggle shows and hides it.
 			var fpsText = Text("FpsText", ui.transform, string.Empty);
 			fpsText.gameObject.SetActive(false);
 			var fps = Toggle("FpsToggle", settings.transform, ui.ClickedFPSToggle);
 			fps.onValueChanged.AddListener(fpsText.gameObject.SetActive);
 			var fpsManager = fps.gameObject.AddComponent<FramesPerSecondToggleManager>();
 			fpsManager.textObject = fpsText;
+			Find<Framerate>("Framerate").textObject = fpsText;
 
 			var instructions = Make("Instructions", ui.transform).AddComponent<InstructionsManager>();
 			instructions.zeroBackTarget = Make("ZeroBackTarget", instructions.transform).AddComponent<Image>();

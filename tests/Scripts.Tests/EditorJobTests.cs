@@ -32,8 +32,9 @@ namespace Scripts.Tests
 
 					Sessions.Do(scene, "set FpsToggle isOn false", "wait 0.1");
 					Assert.False(text.gameObject.activeInHierarchy);
-					Sessions.Do(scene, "set FpsToggle isOn true", "call Game Play");
+					Sessions.Do(scene, "set FpsToggle isOn true", "call Game Play", "set FpsText text stale", "wait 1");
 					Assert.True(text.gameObject.activeInHierarchy);
+					Assert.Equal("60", text.text);
 					Assert.Empty(scene.Logged("Error"));
 				}
 				// FramesPerSecondToggleManager sets the toggle from UIManager.showFPS at its Start.
