@@ -134,20 +134,21 @@ public class Beam : MonoBehaviour {
             endPos = endAnchor.transform.position;
         }
 
-        // direction is taken before a collision clips endPos, so the end offset still follows the
-        // original line.
+        // direction is taken before a collision clips the drawn end, so the end offset still
+        // follows the original line; endPos itself is kept for later frames.
         var direction = endPos - startPos;
+        var drawnEnd = endPos;
         RaycastHit hit;
         // The ray is limited to the beam length so objects beyond the target do not shorten it.
         if (stopAtCollision && Physics.Raycast(startPos, direction, out hit, direction.magnitude))
         {
-            endPos = hit.point;
+            drawnEnd = hit.point;
         }
 
         var normalized = direction.normalized;
         // Pulls the drawn end back by beamEndOffset along the beam, e.g. a 10 unit beam with
         // offset 0.5 ends drawn at 9.5.
-        var offsetEnd = endPos - normalized*beamEndOffset;
+        var offsetEnd = drawnEnd - normalized*beamEndOffset;
 
         lineRenderer.SetVertexCount(2);
         lineRenderer.SetPosition(0, startPos);

@@ -104,10 +104,10 @@ public class ConfigFile {
 					// Written with spaces around '=', which ReadFile trims back off.
 					writer.WriteLine (entry.Key + " = " + entry.Value);
 				}
-
-				// Make the file available to the SD Card
-				Utils.RefreshAndroidFile(pathName);
 			}
+
+			// Make the file available to the SD Card, once it is written and closed
+			Utils.RefreshAndroidFile(pathName);
 		} catch (Exception e) {
 			Debug.LogError (e);
 		}

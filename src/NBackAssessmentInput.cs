@@ -90,10 +90,9 @@ public class NBackAssessmentInput : PlayerInput
 
     void FaceTarget ()
     {
-        // LookRotation uses the enemy's position itself as the direction, so facing is taken from
-        // the world origin, not from the player; only the yaw is kept.
+        // LookRotation takes the direction from the player to the enemy; only the yaw is kept.
         var withPawnRig = Quaternion.LookRotation(
-            EnemyRegistry.GetEnemies()[0].transform.position).eulerAngles;
+            EnemyRegistry.GetEnemies()[0].transform.position - self.transform.position).eulerAngles;
         self.transform.rotation = Quaternion.Euler(0, withPawnRig.y, 0);
     }
 

@@ -222,7 +222,7 @@ public class NBackProtocol : AbstractProtocol
 
 	public override void Stop()
 	{
-		if(stopwatch == null) return;
+		if(stopwatch == null || isEnded) return;
 		stopwatch.Stop();
 
 		isEnded = true;
@@ -259,6 +259,7 @@ public class NBackProtocol : AbstractProtocol
 			  data.jsonDataText, SaveLocallyIfFail, null);
 
 		if (IsStartedAssessment)		onAssessmentEnded?.Invoke();
+		if (IsStartedFreeform)		onFreeformEnded?.Invoke();
 	}
 	#endregion
 

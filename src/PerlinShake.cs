@@ -84,6 +84,8 @@ public class PerlinShake : CameraBehaviour
         if (percent > 1)
         {
             isShaking = false;
+            // UpdatePosition already took the last offset off, so the next shake has none to undo.
+            shakePosition = Vector3.zero;
             return;
         }
 

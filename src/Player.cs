@@ -112,6 +112,7 @@ public class Player : Actor
     public void RevivePlayer()
     {
         hitpoints = hitpointsMax;
+        state = States.Idle;
     }
 
     //
@@ -346,6 +347,8 @@ public class Player : Actor
         // Draw extents
         if (lineDebug && drawLines)
         {
+            if (!lineInit) InitLineRendererDebug();
+
             var p = lungeStart;
 
             lProximity.SetPosition(0, p + 2f * z);
@@ -681,7 +684,7 @@ public class Player : Actor
             state = States.Dead;
         }
 
-        cameraShake.StartShake();
+        if (cameraShake != null) cameraShake.StartShake();
     }
 
     public void DeliverHit()

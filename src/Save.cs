@@ -343,6 +343,12 @@ public class Save
 			string 			jsonText;
 			Utils.ReadTextFile( out jsonText, filename: string.Empty, path: filepath );
 			var 			json		= MiniJSON.Json.Deserialize( jsonText ) as Dictionary<string,object>;
+			// A file that does not read as JSON is skipped, so the files after it are still sent.
+			if( json == null )
+			{
+				Debug.LogError( "Unsent file is not JSON: " + filepath );
+				continue;
+			}
 			var 			jsonSubmission = new Dictionary<string,object>();
 			var 			jsonAccount = new Dictionary<string,object>();
 			

@@ -104,10 +104,10 @@ public class StopTaskAssessmentInput : PlayerInput
 
     void FaceTarget ()
     {
-        // The enemy's position is used as the look direction from the world origin; only the yaw
-        // is applied.
+        // The direction from the player to the enemy is the look direction; only the yaw is
+        // applied.
         var withPawnRig = Quaternion.LookRotation(
-            EnemyRegistry.GetEnemies()[0].transform.position).eulerAngles;
+            EnemyRegistry.GetEnemies()[0].transform.position - self.transform.position).eulerAngles;
         self.transform.rotation = Quaternion.Euler(0, withPawnRig.y, 0);
     }
 

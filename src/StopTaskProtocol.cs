@@ -232,11 +232,12 @@ public class StopTaskProtocol : AbstractProtocol
 
     /// <summary>
     /// Ends the session once: scores the data, builds the JSON, uploads it for signed-in users,
-    /// then raises onAssessmentEnded. It does nothing if no session was ever started.
+    /// then raises onAssessmentEnded. It does nothing if no session was ever started or it has
+    /// already ended.
     /// </summary>
     public override void Stop()
     {
-        if (stopwatch == null) {
+        if (stopwatch == null || isEnded) {
             return;
         }
         stopwatch.Stop();

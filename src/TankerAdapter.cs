@@ -71,8 +71,8 @@ public class TankerAdapter : AnimationAdapter
   /// </summary>
   public override void LandAttack ()
   {
-    // cameraShake can still be null if the tagged camera had no PerlinShake; the call then throws.
-    cameraShake.StartShake ();
+    // cameraShake can still be null if the tagged camera had no PerlinShake; then nothing shakes.
+    if (cameraShake != null) cameraShake.StartShake ();
   }
 
   public override void Block ()

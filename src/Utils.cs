@@ -95,11 +95,10 @@ public static class Utils {
 			using( TextWriter tw = new StreamWriter( filepath ) )
 			{
 				tw.Write ( text );
-				
-				// Called while the writer is still open, so the scan can run before the text is
-				// flushed.
-				RefreshAndroidFile( filepath );
 			}
+			
+			// Called once the writer is closed, so the scan finds all of the text.
+			RefreshAndroidFile( filepath );
 		} catch( Exception e ) {
 			Debug.LogError( e );
 		}
@@ -144,7 +143,7 @@ public static class Utils {
 	public static string GetDate() { return t("yyyy-MM-dd"); }
 	public static string GetTime() { return t("HH.mm.ss")+"s"; }
 
-	public static string GetTimestampString() { return t("yyyy-MM-dd HH")+"h"+t("mm")+"m"+t("ss"); }
+	public static string GetTimestampString() { return t("yyyy-MM-dd HH'h'mm'm'ss"); }
 	
 	public static string GetLogFilename() { return Save.alias
 		+" "+GetTimestampString()

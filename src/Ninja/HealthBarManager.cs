@@ -25,7 +25,17 @@ namespace Ninja{
 
         void Subscribe()
         {
+            // Removed first, so enabling before Start does not add the handler twice.
+            player.onHealthChanged -= OnHealthChanged;
             player.onHealthChanged += OnHealthChanged;
+        }
+
+        void OnEnable()
+        {
+            if(player != null)
+            {
+                Subscribe();
+            }
         }
 
         void OnDisable()

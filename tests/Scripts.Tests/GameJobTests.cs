@@ -131,7 +131,11 @@ namespace Scripts.Tests
 				Assert.InRange(game.waveSpawner.waveCount, 4, 6);
 				Assert.Equal(3, player.hitpoints);
 
-				// Now the player stands still: each enemy hit costs a heart and shakes the camera.
+				// Now the player stands still: each enemy hit costs a heart and shakes the camera, also
+				// after the health bar was switched off and on.
+				var healthBar = scene.Find<HealthBarManager>("HealthBar");
+				healthBar.enabled = false;
+				healthBar.enabled = true;
 				var shake = scene.Find<PerlinShake>("Main Camera");
 				for (int hp = 3; hp > 0; hp--)
 				{
@@ -145,6 +149,11 @@ namespace Scripts.Tests
 				var results = Delivered(scene, server, 1);
 				Assert.Equal("stoptask", (string)results[0]["observationTask"]);
 				Assert.Equal(game.score, (int)results[0]["gameSummary"]["score"]);
+
+				// A revived player can be hurt again.
+				player.RevivePlayer();
+				player.ReceiveHit();
+				Assert.Equal(2, player.hitpoints);
 			}
 		}
 

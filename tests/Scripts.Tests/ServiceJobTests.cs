@@ -250,9 +250,12 @@ namespace Scripts.Tests
 					Save.serverAddress = WebTools.devServer;
 					Directory.CreateDirectory(Save.unsentPath);
 					for (int i = 0; i < unsent.Length; i++) File.WriteAllText(Path.Combine(Save.unsentPath, "earlier " + i + ".txt"), unsent[i]);
+					// A file cut short is left where it is; the others still go.
+					File.WriteAllText(Path.Combine(Save.unsentPath, "cut short.txt"), unsent[0].Substring(0, 40));
 				}))
 			{
-				scene.RunUntil(() => server.Results().Length == 2 && !Save.UnsentExist());
+				scene.RunUntil(() => server.Results().Length == 2 && Directory.GetFiles(Save.unsentPath).Length == 1);
+				Assert.DoesNotContain(scene.Logged("Error"), l => l.Contains("Exception"));
 				// Texts such as dates arrive as the data manager wrote them.
 				var delivered = server.Results().Select(f => Rules.DataManagerTests.Parse(File.ReadAllText(f))).OrderBy(r => (string)r["observationTask"]).ToList();
 				var submissions = unsent.Select(u => Rules.DataManagerTests.Parse(u)["submission"]).OrderBy(r => (string)r["observationTask"]).ToList();
