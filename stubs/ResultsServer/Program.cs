@@ -115,7 +115,9 @@ public class ResultsServer
 		string safeAlias = string.Concat(alias.Split(Path.GetInvalidFileNameChars()));
 		string filename = string.Format("{0} {1:yyyyMMdd'-'HHmmss'-'fff} {2}.json",
 			safeAlias, DateTime.UtcNow, Interlocked.Increment(ref fileCount));
-		File.WriteAllText(Path.Combine(ResultsFolder, filename), json);
+		// Written aside and then moved, so a reader never finds a file half written.
+		File.WriteAllText(Path.Combine(ResultsFolder, filename + ".part"), json);
+		File.Move(Path.Combine(ResultsFolder, filename + ".part"), Path.Combine(ResultsFolder, filename));
 		Console.WriteLine("stored " + filename);
 		Answer(context.Response, 200, "Stored " + filename);
 	}

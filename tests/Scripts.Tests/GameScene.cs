@@ -69,7 +69,7 @@ namespace Scripts.Tests
 
 		public string[] Results()
 		{
-			return Directory.Exists(resultsFolder) ? Directory.GetFiles(resultsFolder) : new string[0];
+			return Directory.Exists(resultsFolder) ? Directory.GetFiles(resultsFolder, "*.json") : new string[0];
 		}
 
 		public void Dispose()
