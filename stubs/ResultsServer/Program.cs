@@ -116,8 +116,9 @@ public class ResultsServer
 		string filename = string.Format("{0} {1:yyyyMMdd'-'HHmmss'-'fff} {2}.json",
 			safeAlias, DateTime.UtcNow, Interlocked.Increment(ref fileCount));
 		// Written aside and then moved, so a reader never finds a file half written.
-		File.WriteAllText(Path.Combine(ResultsFolder, filename + ".part"), json);
-		File.Move(Path.Combine(ResultsFolder, filename + ".part"), Path.Combine(ResultsFolder, filename));
+		string path = Path.Combine(ResultsFolder, filename);
+		File.WriteAllText(path + ".part", json);
+		File.Move(path + ".part", path);
 		Console.WriteLine("stored " + filename);
 		Answer(context.Response, 200, "Stored " + filename);
 	}
