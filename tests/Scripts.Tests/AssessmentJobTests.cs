@@ -7,7 +7,7 @@ using TrialState = AbstractProtocol.TrialState;
 namespace Scripts.Tests
 {
 	/// <summary>
-	/// Jobs 5 (N-back assessment) and 6 (stop-signal assessment), played from the start menu with
+	/// The N-back and stop-signal assessments, played from the start menu with
 	/// short timings, signed in, to their results on the server stand-in.
 	/// </summary>
 	public class AssessmentJobTests

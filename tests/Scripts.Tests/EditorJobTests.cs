@@ -9,7 +9,7 @@ using Xunit;
 namespace Scripts.Tests
 {
 	/// <summary>
-	/// Jobs 16 (frame rate counter) and 18 (editor helpers), driven by the host's typed commands.
+	/// The frame rate counter and the editor helpers, driven by the host's typed commands.
 	/// </summary>
 	public class EditorJobTests
 	{

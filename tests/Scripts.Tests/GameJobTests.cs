@@ -11,7 +11,8 @@ using AttackType = Actor.AttackType;
 namespace Scripts.Tests
 {
 	/// <summary>
-	/// Jobs 1 to 4, 7, 15 and 17 of shared/jobs.md, played in the Main scene as the host builds it.
+	/// The brawl modes, boss duel, tutorials, high scores and scenery, played in the Main scene as the
+	/// host builds it.
 	/// </summary>
 	public class GameJobTests
 	{

@@ -74,7 +74,7 @@ namespace Scripts.Tests
 	}
 
 	/// <summary>
-	/// Jobs 8 to 14: sign-in, server choice, assessment unlock, n-back settings, offline results,
+	/// Sign-in, server choice, assessment unlock, n-back settings, offline results,
 	/// config file and build version, used from the start menu.
 	/// </summary>
 	public class ServiceJobTests
