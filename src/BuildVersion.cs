@@ -42,11 +42,11 @@ public static class BuildVersion
 
             // Example: version 1.2 on that day gives 100000000 + 2000000 + 240307 = 102240307;
             // unparsable parts count as 0.
-            int versionCodeProxy = 
+            int versionCode = 
                 major * 100000000 + 
                 minor * 1000000 + datecode;
 
-            return versionCodeProxy;
+            return versionCode;
         }
     }
 
@@ -82,11 +82,11 @@ public static class BuildVersion
     static string ParseBuildVersion(string versionString)
     {
         // The text needs at least five dot-separated parts; fewer makes the index or Join throw.
-        var proxyBuildVersions = versionString.Split(new char[]{ '.' });
-        majorVersion = proxyBuildVersions [0];
-        minorVersion = proxyBuildVersions [1];
+        var versionParts = versionString.Split(new char[]{ '.' });
+        majorVersion = versionParts [0];
+        minorVersion = versionParts [1];
         // Joins exactly parts 2 to 4; any further parts are dropped.
-        dateSubVersion = string.Join(".", proxyBuildVersions, 2, 3);
+        dateSubVersion = string.Join(".", versionParts, 2, 3);
 
         init = true;
 

@@ -91,9 +91,9 @@ public class NBackAssessmentInput : PlayerInput
     void FaceTarget ()
     {
         // LookRotation takes the direction from the player to the enemy; only the yaw is kept.
-        var withPawnRig = Quaternion.LookRotation(
+        var lookAngles = Quaternion.LookRotation(
             EnemyRegistry.GetEnemies()[0].transform.position - self.transform.position).eulerAngles;
-        self.transform.rotation = Quaternion.Euler(0, withPawnRig.y, 0);
+        self.transform.rotation = Quaternion.Euler(0, lookAngles.y, 0);
     }
 
     void OnFixate()

@@ -335,32 +335,32 @@ public class NBackProtocol : AbstractProtocol
 
 	private void OnShowStimulus(int stimulus)
 	{
-		string c_speak = string.Empty;
+		string colorTag = string.Empty;
 		switch (stimulus)
 		{
 			case 0:
-				c_speak += "<color=purple>";
+				colorTag += "<color=purple>";
 				break;
 			case 1:
-				c_speak += "<color=aqua>";
+				colorTag += "<color=aqua>";
 				break;
 			case 2:
-				c_speak += "<color=green>";
+				colorTag += "<color=green>";
 				break;
 			case 3:
-				c_speak += "<color=orange>";
+				colorTag += "<color=orange>";
 				break;
 			case 4:
-				c_speak += "<color=magenta>";
+				colorTag += "<color=magenta>";
 				break;
 			case 5:
-				c_speak += "<color=teal>";
+				colorTag += "<color=teal>";
 				break;
 			default:
 				break;
 		}
 
-		DebugUtils.Log(c_speak + "Stimulus package *" + stimulus + "*\n</color>");
+		DebugUtils.Log(colorTag + "Stimulus package *" + stimulus + "*\n</color>");
 	}
 
 	/* returns a stimulus different from targetSymbol if this is not a targetTrial,

@@ -71,14 +71,14 @@ public class PerlinShake : CameraBehaviour
 
         // Falloff example: slope 2 keeps full strength until half way, then gives 0.5 at percent
         // 0.75.
-        var amplitude = Mathf.Clamp((1 - percent) * falloffSlope, 0, 1);
+        var falloff = Mathf.Clamp((1 - percent) * falloffSlope, 0, 1);
 
         // A zero or negative duration shakes endlessly at full strength, discarding the division
         // above.
         if (duration <= 0)
         {
             percent = 0;
-            amplitude = 1;
+            falloff = 1;
         }
 
         if (percent > 1)
@@ -96,17 +96,17 @@ public class PerlinShake : CameraBehaviour
         if (shakeOnX)
         {
             // Noise minus 0.5 centres the offset around zero.
-            x = (Mathf.PerlinNoise(seedX.x + elapsed * speed, seedX.y) - 0.5f) * this.amplitude * amplitude;
+            x = (Mathf.PerlinNoise(seedX.x + elapsed * speed, seedX.y) - 0.5f) * amplitude * falloff;
         }
 
         if (shakeOnY)
         {
-            y = (Mathf.PerlinNoise(seedY.x, elapsed * speed + seedY.y) - 0.5f) * this.amplitude * amplitude;
+            y = (Mathf.PerlinNoise(seedY.x, elapsed * speed + seedY.y) - 0.5f) * amplitude * falloff;
         }
 
         if (shakeOnZ)
         {
-            z = (Mathf.PerlinNoise(seedZ.x, elapsed * speed + seedZ.y) - 0.5f) * this.amplitude * amplitude;
+            z = (Mathf.PerlinNoise(seedZ.x, elapsed * speed + seedZ.y) - 0.5f) * amplitude * falloff;
         }
 
         shakePosition = new Vector3(x, y, z);

@@ -359,7 +359,7 @@ public class Save
 			if( json.ContainsKey(JsonKey.submissionAccount.ToString()) )
 				jsonAccount 	= json[JsonKey.submissionAccount.ToString()] as Dictionary<string,object>;
 			
-			string 			jsonText2 	= MiniJSON.Json.Serialize( jsonSubmission );
+			string 			submissionText 	= MiniJSON.Json.Serialize( jsonSubmission );
 			WebTools.Credentials accountCredentials = new WebTools.Credentials
 			{
 				alias			= jsonAccount[Key.alias.ToString()] as string,
@@ -369,7 +369,7 @@ public class Save
 			
 			// Each file is sent separately; its path travels with the request so only files that
 			// were delivered get deleted.
-			WebTools.Instantiate().SendResults( jsonText2, DeleteSuccessfullySent, filepath, accountCredentials );
+			WebTools.Instantiate().SendResults( submissionText, DeleteSuccessfullySent, filepath, accountCredentials );
 		}
 	}
 

@@ -55,12 +55,12 @@ public static class ScoringExtensions
 		// For a full list this is the population variance (divide by n); with start above 0 it
 		// divides by n-1. Example: values 2 and 4 over the full list give 1, from start 1 onward
 		// only one value remains and the divisor becomes 0.
-		int 		minus1 = end - start;
+		int 		divisor = end - start;
 
 		if( start > 0 ) 								// this assumes that when "start" is greater than 0 that the variance will only be calculated from this sampling
-			--minus1;
+			--divisor;
 
-		return answer / (minus1);
+		return answer / (divisor);
 	}
 
 	// statistics:Standard deviation(1)

@@ -15,8 +15,8 @@ public class SmokeBombApproach : MoveBehaviour
 		if (self.state != Enemy.States.Moving)
 		{
 			// Random.Range(0, 2) with ints returns 0 or 1, so each side is picked half the time.
-			float sign = Random.Range( 0, 2) > 0 ? teleportRange : -teleportRange;
-			Vector3 offset = new Vector3( sign, 0, 0);
+			float offsetX = Random.Range( 0, 2) > 0 ? teleportRange : -teleportRange;
+			Vector3 offset = new Vector3( offsetX, 0, 0);
 			Vector3 newPos = self.target.transform.position + offset;
 
 			self.transform.position = newPos;

@@ -106,9 +106,9 @@ public class StopTaskAssessmentInput : PlayerInput
     {
         // The direction from the player to the enemy is the look direction; only the yaw is
         // applied.
-        var withPawnRig = Quaternion.LookRotation(
+        var lookAngles = Quaternion.LookRotation(
             EnemyRegistry.GetEnemies()[0].transform.position - self.transform.position).eulerAngles;
-        self.transform.rotation = Quaternion.Euler(0, withPawnRig.y, 0);
+        self.transform.rotation = Quaternion.Euler(0, lookAngles.y, 0);
     }
 
     void OnFixate()

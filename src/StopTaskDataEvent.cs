@@ -32,48 +32,48 @@ public class StopTaskDataEvent : TrialDataEvent
     {
         // The column order here must match GetValuesList: Event, Accuracy, Inhibition, then the
         // base columns.
-        var var = new List<object> { };
+        var list = new List<object> { };
 
-        var.Add("Event");
+        list.Add("Event");
 
-        var.Add("Accuracy");
-        var.Add("Inhibition");
+        list.Add("Accuracy");
+        list.Add("Inhibition");
 
-        var.AddRange(base.GetHeadingsList());
-        return var;
+        list.AddRange(base.GetHeadingsList());
+        return list;
     }
 
     public override List<object> GetValuesList()
     {
-        var var = new List<object> { };
+        var list = new List<object> { };
 
-        var.Add(this.eventType);
+        list.Add(this.eventType);
 
         // A Null enum is written as a null cell rather than the text "Null", so events without an
         // accuracy leave that column blank.
         if (responseAccuracy == StopTaskProtocol.ResponseAccuracy.Null)
         {
-            var.Add(null);
+            list.Add(null);
         }
         else
         {
-            var.Add(this.responseAccuracy);
+            list.Add(this.responseAccuracy);
         }
 
         // The same rule applies to inhibition, which only some event types carry.
         if (responseInhibition == StopTaskProtocol.ResponseInhibition.Null)
         {
-            var.Add(null);
+            list.Add(null);
         }
         else
         {
-            var.Add(this.responseInhibition);
+            list.Add(this.responseInhibition);
         }
 
 
         // The base values come last to line up with the headings from base.GetHeadingsList.
-        var.AddRange(base.GetValuesList());
-        return var;
+        list.AddRange(base.GetValuesList());
+        return list;
     }
 
     /// <summary>

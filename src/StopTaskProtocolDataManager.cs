@@ -43,9 +43,9 @@ public class StopTaskProtocolDataManager : AbstractProtocolDataManager
         var incompleteEvents = (from e in dataEvents where e.beginTime == -1 || e.endTimeClose == -1 || e.endTime == -1 || e.endTimeClose == -1 select e);
         foreach (var incompleteEvent in incompleteEvents)
         {
-            string key = $"WARNING: Incompete event {(incompleteEvent as StopTaskDataEvent).eventType} in trial {incompleteEvent.trialCumulative}. Excluding trial from valid trials.";
-            DebugUtils.LogWarning(key);
-            warnings.Add(key);
+            string warning = $"WARNING: Incompete event {(incompleteEvent as StopTaskDataEvent).eventType} in trial {incompleteEvent.trialCumulative}. Excluding trial from valid trials.";
+            DebugUtils.LogWarning(warning);
+            warnings.Add(warning);
             // Drops every event of that trial, not just the unfinished one, so a trial counts
             // whole or not at all.
             discreteEvents.RemoveAll(v => v.trialCumulative == incompleteEvent.trialCumulative);

@@ -113,8 +113,8 @@ public static class Utils {
 		Debug.Log ("Reading \n" + filepath );
 		
 		try {
-			using (TextReader tw = new StreamReader(filepath))
-			{ text = tw.ReadToEnd (); }
+			using (TextReader tr = new StreamReader(filepath))
+			{ text = tr.ReadToEnd (); }
 		} catch (Exception e) {
 			Debug.LogError (e);
 			text = string.Empty;

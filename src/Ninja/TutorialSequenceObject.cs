@@ -31,9 +31,9 @@ namespace Ninja
                 playerInput.allowInput = allowInput;
             }
             //make enemies appear
-            foreach (GameObject gameObject in activations)
+            foreach (GameObject activation in activations)
             {
-                gameObject.SetActive(true);
+                activation.SetActive(true);
             }
             //spawn enemy?
             if (enemySpawner != null)
