@@ -48,7 +48,7 @@ public abstract class AbstractProtocol : IProtocol
 	/// The percent complete that the current trial represents as a percent of the entire assessment.
 	/// Calculated as (current trial number + 1) / total number of trials.
 	/// </summary>
-	public float currentProgress { get { return (((float)currentTrial+1f) / ((float)config.totalTrials)); } }
+	public float currentProgress { get { return ((currentTrial+1f) / config.totalTrials); } }
 
 
 	/// <summary>

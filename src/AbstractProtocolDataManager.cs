@@ -97,9 +97,7 @@ public abstract class AbstractProtocolDataManager {
 		if (trialByTrial.Count > 0)
 			jsonDataNode.Add("trialByTrial", trialByTrial);
 
-		string msgJsonText = Json.Serialize(jsonDataNode);
-
-		return msgJsonText;
+		return Json.Serialize(jsonDataNode);
 	}
 
 	public string GetHumanReadableSummary()

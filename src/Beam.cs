@@ -106,9 +106,9 @@ public class Beam : MonoBehaviour {
 
         // Requires prefab.body to have a LineRenderer; otherwise PositionBeam fails on a null
         // lineRenderer.
-        start = Instantiate(prefab.start, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-        end = Instantiate(prefab.end, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-        body = Instantiate(prefab.body, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        start = Instantiate(prefab.start, new Vector3(0, 0, 0), Quaternion.identity);
+        end = Instantiate(prefab.end, new Vector3(0, 0, 0), Quaternion.identity);
+        body = Instantiate(prefab.body, new Vector3(0, 0, 0), Quaternion.identity);
         
         lineRenderer = body.GetComponent<LineRenderer>();
 

@@ -74,9 +74,7 @@ public static class BuildVersion
             return "Could.Not.Read.Version.From.Resource.Folder";
         }
 
-        var buildVersion = ParseBuildVersion (versionTextAsset.text);
-
-        return buildVersion;
+        return ParseBuildVersion (versionTextAsset.text);
     }
 
     static string ParseBuildVersion(string versionString)

@@ -25,7 +25,7 @@ public class EnemySpawner : MonoBehaviour {
     public GameObject SpawnEnemy() {
         var i = UnityEngine.Random.Range(0, enemyPrefabs.Count);
         Debug.Log("EnemySpawner spawning prefab at index " + i + "\n");
-        GameObject enemy = (GameObject)Instantiate(enemyPrefabs[i], transform.position, transform.rotation);
+        GameObject enemy = Instantiate(enemyPrefabs[i], transform.position, transform.rotation);
         enemy.name = enemy.name + " " + serialNumber++;
         enemy.SetActive(true);
         return enemy;

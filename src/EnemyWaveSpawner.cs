@@ -351,7 +351,7 @@ public class EnemyWaveSpawner : MonoBehaviour {
 			spawnNodeIndex = Random.Range(0, spawnNodes.Count);
 		}
 		Transform trans = spawnNodes[spawnNodeIndex].transform;
-		GameObject enemy = (GameObject)Instantiate(wave.prefabs[0], trans.position, trans.rotation);
+		GameObject enemy = Instantiate(wave.prefabs[0], trans.position, trans.rotation);
 		enemy.name = enemy.name + " " + serialNumber++;
 		enemy.SetActive(true);
 

@@ -60,8 +60,7 @@ public class MemoryEnemy : Enemy
 		Game.Instance.NBack.UserRespondedFreeform( userResponse, (attackBehaviour as MemoryAttack).stimulusEvent, OnFreeformResponseResult);
 		InterruptAttack();
 
-		AttackResult ret = outcomePacket.responseAccuracy == NBackProtocol.ResponseAccuracy.Correct ? AttackResult.Hit : AttackResult.Miss;
-		return ret;
+		return outcomePacket.responseAccuracy == NBackProtocol.ResponseAccuracy.Correct ? AttackResult.Hit : AttackResult.Miss;
 	}
 
 	private void OnFreeformResponseResult( NBackDataEvent data)

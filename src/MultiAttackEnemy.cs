@@ -70,7 +70,7 @@ public class MultiAttackEnemy : Enemy {
     }
 
     public void InterruptAction() {
-        ((attackBehaviour as TwitchAttack)).InterruptAttack();
+        (attackBehaviour as TwitchAttack).InterruptAttack();
         this.state = States.Interrupted;
     }
 

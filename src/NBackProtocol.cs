@@ -172,8 +172,7 @@ public class NBackProtocol : AbstractProtocol
 		var count   = Enum.GetNames(typeof(NBackProtocolConfig.SymbolTypes)).Length;
 		// Range(1, count) excludes the max and starts at 1, so Random (0) is never picked; with
 		// six names it yields 1 to 5.
-		var random  = UnityEngine.Random.Range(1, count);
-		return (NBackProtocolConfig.SymbolTypes)random;
+		return (NBackProtocolConfig.SymbolTypes)UnityEngine.Random.Range(1, count);
 	}
 
 	/* ───────────────────── block‑level helpers ─────────────────────── */

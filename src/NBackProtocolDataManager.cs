@@ -91,7 +91,7 @@ public class NBackProtocolDataManager : AbstractProtocolDataManager
         totalTrialsCount = stimulusEvents.Count();
         // This uses the count of valid stimulus events, so excluding an incomplete trial can make
         // completedAllTrials false even if every trial was shown.
-        completedAllTrials = totalTrialsCount >= (config as AbstractProtocolConfig).totalTrials;
+        completedAllTrials = totalTrialsCount >= config.totalTrials;
         targetPercentage = (config as NBackProtocolConfig).targetPercentage;
         targetTrialsCount = targetEvents.Count();
         // This guards against zero stimuli. For example, 6 targets out of 20 stimuli gives 0.3.

@@ -434,8 +434,7 @@ public class Player : Actor
         foreach (Enemy enemy in EnemyRegistry.GetEnemies())
         {
             // * Within range
-            var flattenedEnemyPosition = enemy.transform.position;
-            var enemyDirection = flattenedEnemyPosition - transform.position;
+            var enemyDirection = enemy.transform.position - transform.position;
             // Distance is measured along the attack direction only, so enemies off to the side
             // still count if ahead.
             var dot = Vector3.Dot(direction, enemyDirection);
@@ -540,7 +539,7 @@ public class Player : Actor
         {
             hurtMyself = true;
             reflect.ReflectAttack(this);
-            return reflect as Enemy;
+            return reflect;
         }
 
         // On a hit on a HighAttack or LowAttack's cycle

@@ -239,9 +239,9 @@ public class ProtocolTest : MonoBehaviour
 	{
 		userResponded = true;
 
-		// Any response other than 0 is printed as RIGHT.
+		// Any response other than the left button is printed as RIGHT.
 		Debug.LogFormat("User responded {0}. {1}{2}</color> {3}",
-						response == 0 ? "LEFT" : "RIGHT",
+						response == StopTaskProtocol.RESPONSE_BUTTON_LEFT ? "LEFT" : "RIGHT",
 						accuracy == StopTaskProtocol.ResponseAccuracy.Correct ? "<color=lime>" : "<color=red>",
 						accuracy.ToString(),
 						inhibition == StopTaskProtocol.ResponseInhibition.FailedToInhibit ? "<color=red>-FAILED TO STOP-</color>" : string.Empty);

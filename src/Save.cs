@@ -288,9 +288,7 @@ public class Save
 		jsonAccount.Add( Key.serverAddress + _encryptedBlank, serverAddress );
 		json.Add( JsonKey.submissionAccount + _encryptedBlank, jsonAccount );
 
-		string 			jsonText2 = MiniJSON.Json.Serialize( json );
-
-		Utils.WriteTextFile( jsonText2, filename, unsentPath );
+		Utils.WriteTextFile( MiniJSON.Json.Serialize( json ), filename, unsentPath );
 	}
 
 	// json:TryUploadUnsent()

@@ -60,7 +60,7 @@ public static class ScoringExtensions
 		if( start > 0 ) 								// this assumes that when "start" is greater than 0 that the variance will only be calculated from this sampling
 			--divisor;
 
-		return answer / (divisor);
+		return answer / divisor;
 	}
 
 	// statistics:Standard deviation(1)

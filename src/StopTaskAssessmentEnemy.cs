@@ -143,7 +143,7 @@ public class StopTaskAssessmentEnemy : Enemy {
             // Integer division; currentTrial must not be zero here. Example: score 600 over 4
             // trials gives 150, doubled 300, so 300+20=320, capped at 400.
             float possiblePoints = Game.Instance.score / Game.Instance.StopTask.currentTrial;
-            trialPointIncrement = ((int)(possiblePoints * 2) / pointChunkSize) * pointChunkSize + pointChunkSize; ;
+            trialPointIncrement = ((int)(possiblePoints * 2) / pointChunkSize) * pointChunkSize + pointChunkSize;
             trialPointIncrement = Mathf.Min(trialPointIncrement, pointValueMax * 2);
         }
         Game.Instance.score += trialPointIncrement;

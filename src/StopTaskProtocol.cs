@@ -135,7 +135,7 @@ public class StopTaskProtocol : AbstractProtocol
         isATargetTrial.Clear();
         var c = config as StopTaskProtocolConfig;
         for (var i = 0; i < c.trialsPerBlock; ++i) {
-            isATargetTrial.Add((i < c.targetsPerBlock) ? true : false);
+            isATargetTrial.Add(i < c.targetsPerBlock);
         }
         Utils.Shuffle(isATargetTrial);
         DebugUtils.Log("StopTask populate new block : " + currentBlock + "\n" + Utils.GetBools(isATargetTrial) + "\n trialsPerBlock: " + c.trialsPerBlock + "\n targetsPerBlock: " + c.targetsPerBlock + "\n isATargetTrial.Count: " + isATargetTrial.Count);
@@ -174,7 +174,7 @@ public class StopTaskProtocol : AbstractProtocol
     public StopTaskDataEvent GetNextStimulusFreeform()
     {
         var stimulus = random.Next(config.stimulusSetSize);
-        var isStop = (random.Next(2) == 0) ? false : true;
+        var isStop = random.Next(2) != 0;
         return GetNextStimulusFreeform(stimulus, isStop, currentStopDelay);
     }
 
@@ -182,7 +182,7 @@ public class StopTaskProtocol : AbstractProtocol
     /// An out-of-range stimulus, including the default -1, is replaced by a random one. isStop and
     /// stopSignalDelay are not read here; the caller decides on the stop itself.
     /// </summary>
-    public StopTaskDataEvent GetNextStimulusFreeform(int stimulus = -1, bool isStop = false, float stopSignalDelay = (0f))
+    public StopTaskDataEvent GetNextStimulusFreeform(int stimulus = -1, bool isStop = false, float stopSignalDelay = 0f)
     {
         if ((stimulus < 0) || (stimulus >= config.stimulusSetSize)) {
             stimulus = random.Next(config.stimulusSetSize);
@@ -201,7 +201,7 @@ public class StopTaskProtocol : AbstractProtocol
         return stimulusEvent;
     }
 
-    public StopTaskDataEvent GetStopEventFreeform(StopTaskDataEvent stimulusEvent, float stopSignalDelay = (0f))
+    public StopTaskDataEvent GetStopEventFreeform(StopTaskDataEvent stimulusEvent, float stopSignalDelay = 0f)
     {
         if (stimulusEvent == null) {
             throw new NotImplementedException("GetStopEventFreeform() could not populate Stop event's BeginTime because passed in stimulusEvent is null!");

@@ -51,9 +51,9 @@ public class StopTaskProtocolDataManager : AbstractProtocolDataManager
             discreteEvents.RemoveAll(v => v.trialCumulative == incompleteEvent.trialCumulative);
         }
         
-        var trialEvents = discreteEvents.Cast<StopTaskDataEvent>().Where((e) => e.eventType == StopTaskDataEvent.EventType.Stimulus);
-        var stopEvents = discreteEvents.Cast<StopTaskDataEvent>().Where((e) => e.eventType == StopTaskDataEvent.EventType.Stop);
-        var userResponses = discreteEvents.Cast<StopTaskDataEvent>().Where((e) => e.eventType == StopTaskDataEvent.EventType.Response);
+        var trialEvents = discreteEvents.Where((e) => e.eventType == StopTaskDataEvent.EventType.Stimulus);
+        var stopEvents = discreteEvents.Where((e) => e.eventType == StopTaskDataEvent.EventType.Stop);
+        var userResponses = discreteEvents.Where((e) => e.eventType == StopTaskDataEvent.EventType.Response);
         // A stimulus with no stop event in the same trial is a go trial.
         var omissionEvents = trialEvents.Where((e) => !stopEvents.Any((s) => s.trialCumulative == e.trialCumulative));
 
@@ -67,7 +67,7 @@ public class StopTaskProtocolDataManager : AbstractProtocolDataManager
         
         // Correct go responses are those marked correct with no inhibition state; their span is
         // the response time in seconds.
-        correctGoTrials = discreteEvents.Cast<StopTaskDataEvent>().Where((e) => e.eventType == StopTaskDataEvent.EventType.Response)
+        correctGoTrials = discreteEvents.Where((e) => e.eventType == StopTaskDataEvent.EventType.Response)
                         .Where((e) => e.responseAccuracy == StopTaskProtocol.ResponseAccuracy.Correct && e.responseInhibition == StopTaskProtocol.ResponseInhibition.Null).ToList();
 
         if (correctGoTrials.Any())

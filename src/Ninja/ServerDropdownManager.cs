@@ -71,7 +71,7 @@ namespace Ninja
             }
             for (int i = 0; i < serverDropdown.options.Count; i++)
             {
-                if (serverDropdown.options[i].text == (serverName.ToString() + string.Empty))
+                if (serverDropdown.options[i].text == serverName.ToString())
                 {
                     serverDropdown.value = i;
                 }

@@ -38,8 +38,7 @@ namespace Ninja
             //spawn enemy?
             if (enemySpawner != null)
             {
-                GameObject enemyObj = enemySpawner.SpawnEnemy();
-                sequenceManager.currentEnemy = enemyObj.GetComponent<TutorialEnemy>();
+                sequenceManager.currentEnemy = enemySpawner.SpawnEnemy().GetComponent<TutorialEnemy>();
             }
             //set queued attack (if memory tutorial?)
             if (memoryAttack != NBackProtocol.StimulusIntent.Null)

@@ -24,8 +24,7 @@ namespace Ninja.Debugging
 				on = false;
 				ui.ShowHighScores();
 				int index = 0;
-				Color color = new Color(0, 1, 0, 0.75f);
-				ui.highScoreTexts[index].color = color;
+				ui.highScoreTexts[index].color = new Color(0, 1, 0, 0.75f);
 				ui.highScoreAnimators[index].enabled = true;
 				ui.highScoreAnimators[index].speed = 2;
 				ui.Pulse(ui.highScoreAnimators[index]);
